@@ -1,0 +1,152 @@
+using System;
+using System.IO;
+using Microsoft.Win32;
+using System.Windows;
+using System.Threading;
+using System.Management;
+using PrivoTec;
+using Microsoft.Office.Interop.PowerPoint;
+
+namespace AlroVik
+{
+    /// <summary>
+    /// Converts one EPS from spot colours to RGB using the current palette. Both the original copy
+    /// and the result are cached under the user's AppData folder.
+    /// </summary>
+    class EPSModifier
+    {
+        private string sourceFilename;
+        public string storedSourceFile=null;
+        private Presentation pptPresentation;
+
+        public EPSModifier(string filename, Presentation pres)
+        {
+            pptPresentation = pres;
+            sourceFilename = filename;
+        }
+
+        /// <summary>
+        /// Retries every 3 s with no limit until the copy succeeds, blocking the calling thread
+        /// meanwhile.
+        /// </summary>
+        void copyFile(string src, string dst)
+        {
+            bool copied = false;
+            
+            while (!copied)
+            {
+                try
+                {
+                    System.IO.File.Copy(src, dst, true);
+                    copied = true;
+
+                }
+                catch (Exception)
+                {
+                    Thread.Sleep(3000); 
+                }
+            }
+            
+        }
+
+        /// <summary>
+        /// Keyed by file name without extension, so same-named files from different folders share
+        /// one copy. An existing copy is never replaced.
+        /// </summary>
+        private string StoreEPSIfNeeded(string filename)
+        {
+            DateTime a = DateTime.Now;
+            string directory = System.Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + "\\AlraLio";
+            if (!Directory.Exists(directory))
+            {
+                Directory.CreateDirectory(directory);
+            }
+            directory = directory + "\\AlroVik";
+            if (!Directory.Exists(directory))
+            {
+                Directory.CreateDirectory(directory);
+            }
+            directory = directory + "\\PowerPointOriginalEPS";
+            if (!Directory.Exists(directory))
+            {
+                Directory.CreateDirectory(directory);
+            }
+            string directory2 = directory;
+            directory = directory2 + "\\" + Path.GetFileNameWithoutExtension(filename) +".eps";
+            if (!File.Exists(directory))
+            {
+                copyFile(filename,directory);
+            }
+            return directory;
+        }
+        /// <summary>
+        /// One output file per source name and palette name, so "logo.eps" with palette "Coated"
+        /// gives "logo_Coated.eps".
+        /// </summary>
+        private string pathForConvertedEPS(string sourceFilename, string postfix)
+        {
+            string directory = System.Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + "\\AlraLio";
+            if (!Directory.Exists(directory))
+            {
+                Directory.CreateDirectory(directory);
+            }
+            directory = directory + "\\AlroVik";
+            if (!Directory.Exists(directory))
+            {
+                Directory.CreateDirectory(directory);
+            }
+            directory = directory + "\\PowerPointEPS";
+            if (!Directory.Exists(directory))
+            {
+                Directory.CreateDirectory(directory);
+            }
+
+            return directory + "\\" + Path.GetFileNameWithoutExtension(sourceFilename) + "_" + postfix + ".eps";
+        }
+        /// <summary>
+        /// Returns the converted path, or null on any failure. Thrown exceptions are caught and
+        /// also give null.
+        /// </summary>
+        public string Modify()  // Returns name of converted file 
+        {
+            storedSourceFile = StoreEPSIfNeeded(sourceFilename); 
+
+            string currPale = Palettes.SharedInstance(pptPresentation).CurrentSpotColorPalette.Name;
+            
+            string outFilename = pathForConvertedEPS(sourceFilename, currPale);
+            // A cached result is returned without reconverting, even if the source has changed
+            // since.
+            if (File.Exists(outFilename))
+            {
+                return outFilename;
+            }
+            try
+            {
+                PrivoTecDocument raw = new PrivoTecDocument(storedSourceFile);
+                // The palette must be attached as a lookup before conversion so the spot colours
+                // can be resolved to RGB.
+                raw.AddSeparationLookupSpotColorPalette(Palettes.SharedInstance(pptPresentation).CurrentSpotColorPalette);
+                PrivoTecDocument newDoc = raw.GetDocumentByConvertingSpotColorsToDeviceRGB(null);
+                PrivoTecDocument.PrivoTecDocumentWriteResult writeRes = newDoc.WriteToFileAtPath(outFilename, PrivoTecDocument.PrivoTecDocumentFileType.kPrivoTecDocumentFileTypeEPS);
+
+                if (writeRes == PrivoTecDocument.PrivoTecDocumentWriteResult.kPrivoTecDocumentWriteSuccessful)
+                {
+                    return outFilename;
+                }
+                else
+                {
+
+                    return null;
+                }
+            }
+            catch (Exception)
+            { 
+            
+                return null;
+            }
+            
+            
+
+        }
+    }
+}

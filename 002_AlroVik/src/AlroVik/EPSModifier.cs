@@ -1,0 +1,136 @@
+using System;
+using System.IO;
+using PrivoTec;
+
+namespace AlroVik
+{
+	/// <summary>
+	/// Converts spot colours in an EPS to device RGB. Results are cached per source base name and
+	/// palette name.
+	/// </summary>
+	internal class EPSModifier
+	{
+        private string sourceFilename;
+        public string storedSourceFile;
+
+        private Microsoft.Office.Interop.Word.Document pptPresentation;
+
+		public EPSModifier(string filename, Microsoft.Office.Interop.Word.Document pres)
+		{
+			this.pptPresentation = pres;
+			this.sourceFilename = filename;
+		}
+
+		/// <summary>
+		/// Retries every 3 seconds until the copy succeeds, with no limit. A copy that keeps
+		/// failing blocks the caller.
+		/// </summary>
+		private void copyFile(string src, string dst)
+		{
+			bool done = false;
+			while (!done)
+			{
+				try
+				{
+					File.Copy(src, dst, true);
+					done = true;
+				}
+				catch (Exception)
+				{
+					System.Threading.Thread.Sleep(3000);
+				}
+			}
+
+		}
+
+        /// <summary>
+        /// Copies the source under AppData\AlraLio\AlroVik\WordOriginalEPS. An existing copy is
+        /// kept, so sources with the same base name share the first stored file.
+        /// </summary>
+        private string StoreEPSIfNeeded(string filename)
+        {
+            string newFilePath = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + "\\AlraLio";
+            if (!Directory.Exists(newFilePath))
+            {
+                Directory.CreateDirectory(newFilePath);
+            }
+
+            newFilePath += "\\AlroVik";
+            if (!Directory.Exists(newFilePath))
+            {
+                Directory.CreateDirectory(newFilePath);
+            }
+
+            newFilePath += "\\WordOriginalEPS";
+            if (!Directory.Exists(newFilePath))
+            {
+                Directory.CreateDirectory(newFilePath);
+            }
+
+            newFilePath = newFilePath + "\\" + Path.GetFileNameWithoutExtension(filename) + ".eps";
+            if (!File.Exists(newFilePath))
+            {
+                copyFile(filename, newFilePath);
+            }
+            
+            return newFilePath;
+        }
+        
+        private string pathForConvertedEPS(string sourceFilename, string postfix)
+		{
+			string newFilePath = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + "\\AlraLio";
+			if (!Directory.Exists(newFilePath))
+			{
+				Directory.CreateDirectory(newFilePath);
+			}
+
+			newFilePath += "\\AlroVik";
+			if (!Directory.Exists(newFilePath))
+			{
+				Directory.CreateDirectory(newFilePath);
+			}
+
+			newFilePath += "\\WordEPS";
+			if (!Directory.Exists(newFilePath))
+			{
+				Directory.CreateDirectory(newFilePath);
+			}
+
+			// For example, "logo.eps" with palette "P" gives ...\WordEPS\logo_P.eps.
+			return newFilePath + "\\" + Path.GetFileNameWithoutExtension(sourceFilename) + "_" + postfix + ".eps";
+		}
+
+
+		public string Modify() 
+        {
+            storedSourceFile = StoreEPSIfNeeded(this.sourceFilename);
+
+            var postFix = Palettes.SharedInstance(pptPresentation).CurrentSpotColorPalette.Name;
+            var returnFile = this.pathForConvertedEPS(this.sourceFilename, postFix);
+
+            // An existing converted file is reused without converting again.
+            if (File.Exists(returnFile))
+			{
+				return returnFile;
+			}
+
+			try
+			{
+				PrivoTecDocument originalDoc = new PrivoTecDocument(storedSourceFile);
+                originalDoc.AddSeparationLookupSpotColorPalette(Palettes.SharedInstance(pptPresentation).CurrentSpotColorPalette);
+				PrivoTecDocument newDoc = originalDoc.GetDocumentByConvertingSpotColorsToDeviceRGB(null);
+                PrivoTecError err = newDoc.WriteToFileAtPath(returnFile, PrivoTecDocument.PrivoTecDocumentFileType.kPrivoTecDocumentFileTypeEPS);
+				if (err == PrivoTecError.PrivoTecErrorNone)
+				{
+					return returnFile;
+				}
+			}
+			catch (Exception)
+			{
+
+			}
+			// Null when writing fails or any step throws.
+			return null;
+		}
+	}
+}
