@@ -5,7 +5,7 @@ using AlroVik.Windows;
 using Microsoft.Office.Interop.PowerPoint;
 using System.Windows.Media;
 using System.Windows.Shapes;
-using AlroVik.Properties;
+using GalsaLio.Properties;
 using System.Windows.Input;
 namespace AlroVik
 {

@@ -127,9 +127,9 @@ namespace AlroVik
                 // can be resolved to RGB.
                 raw.AddSeparationLookupSpotColorPalette(Palettes.SharedInstance(pptPresentation).CurrentSpotColorPalette);
                 PrivoTecDocument newDoc = raw.GetDocumentByConvertingSpotColorsToDeviceRGB(null);
-                PrivoTecDocument.PrivoTecDocumentWriteResult writeRes = newDoc.WriteToFileAtPath(outFilename, PrivoTecDocument.PrivoTecDocumentFileType.kPrivoTecDocumentFileTypeEPS);
+                PrivoTecError writeRes = newDoc.WriteToFileAtPath(outFilename, PrivoTecDocument.PrivoTecDocumentFileType.kPrivoTecDocumentFileTypeEPS);
 
-                if (writeRes == PrivoTecDocument.PrivoTecDocumentWriteResult.kPrivoTecDocumentWriteSuccessful)
+                if (writeRes == PrivoTecError.kPrivoTecErrorNoError)
                 {
                     return outFilename;
                 }

@@ -57,7 +57,7 @@ namespace AlroVik {
 				spotColorPalettes = new List<PrivoTecSpotColorPalette>();
 
 				//Create the Coated Swatch Book...
-				coatedSpotColorPalette = PrivoTecSpotColorPalette.PaletteWithData(AlroVik.Properties.Resources.ZenviraSolidCoated);
+				coatedSpotColorPalette = PrivoTecSpotColorPalette.PaletteWithData(GalsaLio.Properties.Resources.ZenviraSolidCoated);
 
 				//Create the Custom Color if it doesn't exist
 				string customColor = "";
@@ -78,7 +78,7 @@ namespace AlroVik {
 					// The custom colour always overwrites the last swatch of the book, at index
 					// NumberOfSpotColors-1.
 					coatedSpotColorPalette.EditSpotColor(customColor, lab, rgb, coatedSpotColorPalette.NumberOfSpotColors-1);
-				} catch (System.Collections.Generic.KeyNotFoundException) {
+				} catch (KeyNotFoundException) {
 					customColor = "Custom ";
 					double[] labCustomColor = new double[3];
 					double[] rgbCustomColor = new double[3];
@@ -101,7 +101,7 @@ namespace AlroVik {
 				spotColorPalettes.Add(coatedSpotColorPalette);
 
 				//Create the Uncoated Swatch Book
-				uncoatedSpotColorPalette = PrivoTecSpotColorPalette.PaletteWithData(AlroVik.Properties.Resources.ZenviraSolidUncoated);
+				uncoatedSpotColorPalette = PrivoTecSpotColorPalette.PaletteWithData(GalsaLio.Properties.Resources.ZenviraSolidUncoated);
 
 				//Create the Custom Color
 				try {
@@ -117,7 +117,7 @@ namespace AlroVik {
 					rgbCustomColor[1] = (double)Convert.ToDouble((string)AlroVikSettings.Get("CustomColorG")) / 255;
 					rgbCustomColor[2] = (double)Convert.ToDouble((string)AlroVikSettings.Get("CustomColorB")) / 255;
 					uncoatedSpotColorPalette.EditSpotColor(customColor, labCustomColor, rgbCustomColor, uncoatedSpotColorPalette.NumberOfSpotColors-1);
-				} catch (System.Collections.Generic.KeyNotFoundException) {
+				} catch (KeyNotFoundException) {
 					customColor = "Custom ";
 					double[] labCustomColor = new double[3];
 					double[] rgbCustomColor = new double[3];

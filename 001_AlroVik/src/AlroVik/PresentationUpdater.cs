@@ -1,7 +1,7 @@
 using PrivoTec;
 using Microsoft.Office.Core;
 using Microsoft.Office.Interop.PowerPoint;
-using AlroVik.Properties;
+using GalsaLio.Properties;
 using System;
 using System.Collections.Generic;
 using System.Linq;

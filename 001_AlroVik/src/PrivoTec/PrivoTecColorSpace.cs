@@ -123,7 +123,7 @@ namespace PrivoTec
 
             PrivoTecError err = PrivoTecColorSpaceCopyAllColorSpaces(outSpaces, ref outSpaceLen);
 
-            if (err == PrivoTecError.kPrivoTecNoError)
+            if (err == PrivoTecError.kPrivoTecErrorNoError)
             {
                 outSpaces = new IntPtr[outSpaceLen];
 
@@ -131,7 +131,7 @@ namespace PrivoTec
                 // it reports as filled.
                 err = PrivoTecColorSpaceCopyAllColorSpaces(outSpaces, ref outSpaceLen);
 
-                if (err == PrivoTecError.kPrivoTecNoError)
+                if (err == PrivoTecError.kPrivoTecErrorNoError)
                 {
                     for (uint i = 0; i < outSpaceLen; i++)
                     {
@@ -189,11 +189,11 @@ namespace PrivoTec
                 // count the description needs.
                 PrivoTecError err = PrivoTecColorSpaceGetDescription(ClassPtr, memPtr, ref n);
 
-                if (err == PrivoTecError.kPrivoTecNoError)
+                if (err == PrivoTecError.kPrivoTecErrorNoError)
                 {
                     memPtr = System.Runtime.InteropServices.Marshal.AllocHGlobal((int)n);
                     err = PrivoTecColorSpaceGetDescription(ClassPtr, memPtr, ref n);
-                    if (err == PrivoTecError.kPrivoTecNoError)
+                    if (err == PrivoTecError.kPrivoTecErrorNoError)
                     {
                         // The native text is decoded as UTF-8 with the same custom marshaler used
                         // for profile paths.

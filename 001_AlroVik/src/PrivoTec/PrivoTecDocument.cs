@@ -171,10 +171,10 @@ namespace PrivoTec {
 			// This is a two-call pattern. The first call, with a null array, reports the count.
 			// The second fills an array of that size. Either failure yields an empty list.
 			PrivoTecError error = PrivoTecDocumentExtractDocumentColors(ClassPtr, colorPointers, ref colorCount);
-			if (error == PrivoTecError.kPrivoTecSuccess) {
+			if (error == PrivoTecError.kPrivoTecErrorNoError) {
 				colorPointers = new IntPtr[colorCount];
 				error = PrivoTecDocumentExtractDocumentColors(ClassPtr, colorPointers, ref colorCount);
-				if (error == PrivoTecError.kPrivoTecSuccess) {
+				if (error == PrivoTecError.kPrivoTecErrorNoError) {
 					for (UInt32 x = 0; x < colorCount; ++x) {
 						// The colours are wrapped as not owned, so disposing them never frees the
 						// native colours.
@@ -197,10 +197,10 @@ namespace PrivoTec {
 			// The same two-call pattern applies: a null buffer asks for the length, then a buffer
 			// of that length is filled. Failure on either call returns null.
 			PrivoTecError error = PrivoTecDocumentCopyPDFData(ClassPtr, data, ref length);
-			if (error == PrivoTecError.kPrivoTecSuccess) {
+			if (error == PrivoTecError.kPrivoTecErrorNoError) {
 				data = new byte[length];
 				error = PrivoTecDocumentCopyPDFData(ClassPtr, data, ref length);
-				if (error != PrivoTecError.kPrivoTecSuccess) {
+				if (error != PrivoTecError.kPrivoTecErrorNoError) {
 					data = null;
 				}
 			}

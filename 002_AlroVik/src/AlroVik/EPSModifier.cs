@@ -120,7 +120,7 @@ namespace AlroVik
                 originalDoc.AddSeparationLookupSpotColorPalette(Palettes.SharedInstance(pptPresentation).CurrentSpotColorPalette);
 				PrivoTecDocument newDoc = originalDoc.GetDocumentByConvertingSpotColorsToDeviceRGB(null);
                 PrivoTecError err = newDoc.WriteToFileAtPath(returnFile, PrivoTecDocument.PrivoTecDocumentFileType.kPrivoTecDocumentFileTypeEPS);
-				if (err == PrivoTecError.PrivoTecErrorNone)
+				if (err == PrivoTecError.kPrivoTecErrorNoError)
 				{
 					return returnFile;
 				}

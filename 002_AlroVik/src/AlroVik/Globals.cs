@@ -1,5 +1,6 @@
 namespace AlroVik {
     using System;
+    using AlroVik.Windows;
     using Microsoft.VisualStudio.Tools.Applications.Runtime;
     using Office = Microsoft.Office.Core;
     

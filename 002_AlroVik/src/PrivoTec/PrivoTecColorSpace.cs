@@ -144,13 +144,13 @@ namespace PrivoTec
             // count, returned through length.
             var error = PrivoTecColorSpaceCopyAllColorSpaces(outList, ref length);
 
-            if (error == PrivoTecError.kPrivoTecErrorNone)
+            if (error == PrivoTecError.kPrivoTecErrorNoError)
             {
                 // The second call fills this array; length may come back smaller than the first
                 // count, so the loop uses the returned value.
                 outList = new IntPtr[length];
                 error = PrivoTecColorSpaceCopyAllColorSpaces(outList, ref length);
-                if (error == PrivoTecError.kPrivoTecErrorNone)
+                if (error == PrivoTecError.kPrivoTecErrorNoError)
                 {
                     for (int i = 0; i < length; i++)
                     {
@@ -219,13 +219,13 @@ namespace PrivoTec
                 // Same size-query pattern as AllColorSpaces: a zero pointer with size 0 returns
                 // the required buffer size in bytes.
                 var error = PrivoTecColorSpaceGetDescription(ClassPtr, outPtr, ref size);
-                if (error == PrivoTecError.kPrivoTecErrorNone)
+                if (error == PrivoTecError.kPrivoTecErrorNoError)
                 {
                     // Size comes from the native side; the cast to int assumes it fits, so a value
                     // above int.MaxValue would go negative here.
                     outPtr = Marshal.AllocHGlobal((int)size);
                     error = PrivoTecColorSpaceGetDescription(ClassPtr, outPtr, ref size);
-                    if (error == PrivoTecError.kPrivoTecErrorNone)
+                    if (error == PrivoTecError.kPrivoTecErrorNoError)
                     {
                         // The buffer holds UTF-8 text and is decoded before it is freed; the
                         // string returned is a managed copy.

@@ -199,13 +199,13 @@ namespace PrivoTec
 			IntPtr[] privoTecColorPtrs = null;
 			// The first call, with no buffer, only asks how many colours there are.
 			var error = PrivoTecDocumentExtractDocumentColors(ClassPtr, privoTecColorPtrs, ref count);
-			if (error == PrivoTecError.kPrivoTecNoErr)
+			if (error == PrivoTecError.kPrivoTecErrorNoError)
 			{
 				// If count is 0 the loop below adds nothing, so an empty list means either no
 				// colours or an error.
 				var buffer = new IntPtr[count];
 				error = PrivoTecDocumentExtractDocumentColors(ClassPtr, buffer, ref count);
-				if (error == PrivoTecError.kPrivoTecNoErr)
+				if (error == PrivoTecError.kPrivoTecErrorNoError)
 				{
 					for (uint i = 0; i < count; ++i)
 					{
@@ -232,11 +232,11 @@ namespace PrivoTec
 			// Two-step copy: a call with a null buffer gets the size, then a second call fills a
 			// buffer of that size.
 			var error = PrivoTecDocumentCopyPDFData(ClassPtr, data, ref length);
-			if (error == PrivoTecError.kPrivoTecNoErr)
+			if (error == PrivoTecError.kPrivoTecErrorNoError)
 			{
 				data = new byte[length];
 				error = PrivoTecDocumentCopyPDFData(ClassPtr, data, ref length);
-				if (error != PrivoTecError.kPrivoTecNoErr)
+				if (error != PrivoTecError.kPrivoTecErrorNoError)
 				{
 					// A failure on the second call gives null, the same as a failure on the first.
 					data = null;

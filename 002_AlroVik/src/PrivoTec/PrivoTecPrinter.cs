@@ -97,11 +97,11 @@ namespace PrivoTec
             IntPtr[] csRefs = null;
             UInt32 numberOfSpaces = 0;
             PrivoTecError errorCode = PrivoTecPrinterCopyAllColorSpaces(this.ClassPtr, csRefs, ref numberOfSpaces);
-            if (errorCode == PrivoTecError.PrivoTecErrorNone)
+            if (errorCode == PrivoTecError.kPrivoTecErrorNoError)
             {
                 csRefs = new IntPtr[numberOfSpaces];
                 errorCode = PrivoTecPrinterCopyAllColorSpaces(this.ClassPtr, csRefs, ref numberOfSpaces);
-                if (errorCode == PrivoTecError.PrivoTecErrorNone)
+                if (errorCode == PrivoTecError.kPrivoTecErrorNoError)
                 {
                     for (uint i = 0; i < numberOfSpaces; i++)
                     {

@@ -235,12 +235,12 @@ namespace PrivoTec
                 // The first call, with a null buffer, only reports the required byte length
                 // including the terminator; the second fills a buffer of exactly that size.
                 PrivoTecError err = PrivoTecSpotColorGetName(ClassPtr, outPtr, ref length);
-                if (err == PrivoTecError.kPrivoTecNoError)
+                if (err == PrivoTecError.kPrivoTecErrorNoError)
                 {
                     // allocate buffer space
                     outPtr = Marshal.AllocHGlobal((int)length);
                     err = PrivoTecSpotColorGetName(ClassPtr, outPtr, ref length);
-                    if (err == PrivoTecError.kPrivoTecNoError)
+                    if (err == PrivoTecError.kPrivoTecErrorNoError)
                     {
                         result = UTF8Marshaler.GetInstance("").MarshalNativeToManaged(outPtr) as String;
                     }

@@ -4,18 +4,23 @@ using System.Windows.Threading;
 using System.Windows.Controls;
 using AlroVik;
 using PrivoTec;
+#if WORD
+using HostDocument = Microsoft.Office.Interop.Word.Document;
+#else
+using HostDocument = Microsoft.Office.Interop.PowerPoint.Presentation;
+#endif
 namespace AlroVik.Windows
 {
     public partial class BBEditCustomColor : Window
     {
-        private Microsoft.Office.Interop.PowerPoint.Presentation pptPresentation;
+        private HostDocument pptPresentation;
         private PrivoTecSpotColorPalette _palette;
         private PrivoTecSpotColor cs;
         private uint custID;
         /// <summary>
         /// Edits the current palette's last entry, the custom colour, at index custID.
         /// </summary>
-        public BBEditCustomColor(Microsoft.Office.Interop.PowerPoint.Presentation pres)
+        public BBEditCustomColor(HostDocument pres)
         {
             this.InitializeComponent();
             pptPresentation = pres;

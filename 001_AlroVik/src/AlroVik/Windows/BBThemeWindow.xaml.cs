@@ -7,7 +7,7 @@ using System.Windows.Documents;
 using System.Windows.Shapes;
 using Microsoft.Office.Core;
 using Microsoft.Office.Interop.PowerPoint;
-using AlroVik.Properties;
+using Properties = GalsaLio.Properties;
 using PrivoTec;
 
 namespace AlroVik.Windows

@@ -1,7 +1,7 @@
 using System;
 using PrivoTec;
 using AlroVik;
-using AlroVik.Properties;
+using GalsaLio.Properties;
 
 namespace AlroVik.Windows
 {

@@ -5,7 +5,7 @@ using System.Xml.Serialization;
 using System.ComponentModel;
 using AlraLio;
 using Microsoft.Office.Interop.PowerPoint;
-using AlroVik.Properties;
+using Properties = GalsaLio.Properties;
 using PrivoTec;
 using System.Windows.Controls;
 using System.Windows;
@@ -107,7 +107,7 @@ namespace AlroVik.Windows
             imgICC.ToolTipOpening += labelToolTipOpens;
             imgLang.ToolTipOpening += labelToolTipOpens;
 
-            lblVersionString.Content = Properties.Resources.VersionString;
+            lblVersionString.Content = string.Format(Properties.Resources.VersionString, typeof(MOTaskPaneView).Assembly.GetName().Version);
 
             this.pptWindow = win;
             this.pptPresentation = pres;
@@ -695,7 +695,7 @@ namespace AlroVik.Windows
         private void editColor_Click(object sender, RoutedEventArgs e)
         {
            
-            int currentPaletteColorCount = Palettes.SharedInstance(this.pptPresentation).CurrentSpotColorPalette.NumberOfSpotColors;
+            int currentPaletteColorCount = (int)Palettes.SharedInstance(this.pptPresentation).CurrentSpotColorPalette.NumberOfSpotColors;
             BBEditCustomColor editCustomColorDialog = new BBEditCustomColor(this.pptPresentation);
             editCustomColorDialog.ShowDialog();
           

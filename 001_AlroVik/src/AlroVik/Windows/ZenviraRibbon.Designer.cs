@@ -70,7 +70,11 @@ namespace AlroVik.Windows
             // ZenviraRibbon
             //
             this.Name = "ZenviraRibbon";
+#if WORD
+            this.RibbonType = "Microsoft.Word.Document";
+#else
             this.RibbonType = "Microsoft.PowerPoint.Presentation";
+#endif
             this.Tabs.Add(this.zenviraTab);
             this.Load += new Microsoft.Office.Tools.Ribbon.RibbonUIEventHandler(this.ZenviraRibbon_Load);
             this.zenviraTab.ResumeLayout(false);
@@ -86,6 +90,7 @@ namespace AlroVik.Windows
         internal Microsoft.Office.Tools.Ribbon.RibbonButton taskPaneButton;
     }
 
+#if !WORD
     partial class ThisRibbonCollection
     {
         internal ZenviraRibbon ZenviraRibbon
@@ -93,4 +98,5 @@ namespace AlroVik.Windows
             get { return this.GetRibbon<ZenviraRibbon>(); }
         }
     }
+#endif
 }

@@ -2,6 +2,11 @@ using System;
 using System.ComponentModel;
 using System.Windows;
 using System.Windows.Controls;
+#if POWERPOINT
+using HostDocument = Microsoft.Office.Interop.PowerPoint.Presentation;
+#else
+using HostDocument = Microsoft.Office.Interop.Word.Document;
+#endif
 
 namespace AlroVik.Windows
 {
@@ -15,7 +20,7 @@ namespace AlroVik.Windows
         /// Fills the grid from the current palette. The last spot colour is the custom colour, and
         /// it is listed as a new copy built from its name, Lab and RGB values.
         /// </summary>
-        public BBColorDialog(Microsoft.Office.Interop.Word.Document pres)
+        public BBColorDialog(HostDocument pres)
         {
             InitializeComponent();
             _pptPresentation = pres;
@@ -167,7 +172,7 @@ namespace AlroVik.Windows
 
         private PrivoTecSpotColor _currentColor;
 
-        private Microsoft.Office.Interop.Word.Document _pptPresentation;
+        private HostDocument _pptPresentation;
 
         /// <summary>
         /// Static, so it is shared by all dialogs and overwritten by each constructor.

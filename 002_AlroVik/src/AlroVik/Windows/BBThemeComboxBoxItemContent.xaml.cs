@@ -1,8 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
 
-using AlroVik.BandBridge;
-using AlroVik.Common.Windows;
 
 namespace AlroVik.Windows
 {

@@ -13,7 +13,7 @@ using GalsaLio;
 
 namespace AlroVik.Windows
 {
-    public partial class BBThemeWindow : Window
+    public partial class BBThemeWindow : System.Windows.Window
     {
         /// <summary>
         /// Working copy edited by the combo boxes. Loading a theme overwrites it, so unsaved edits

@@ -98,7 +98,7 @@ namespace AlroVik.Windows
             tbLang.ToolTipOpening += new ToolTipEventHandler(labelToolTipOpens);
             imgICC.ToolTipOpening += new ToolTipEventHandler(labelToolTipOpens);
             imgLang.ToolTipOpening += new ToolTipEventHandler(labelToolTipOpens);
-            lblVersionString.Content = GalsaLio.Properties.Resources.VersionString;
+            lblVersionString.Content = string.Format(GalsaLio.Properties.Resources.VersionString, typeof(MOTaskPaneView).Assembly.GetName().Version);
             pptWindow = win;
             pptPresentation = pres;
 

@@ -12,7 +12,6 @@ using GalsaLio.com.alralio.www;
 using Properties = GalsaLio.Properties;
 
 using ServiceToolLibrary.Utils;
-using ServiceToolLibrary.Office;
 using ServiceToolLibrary.ActivationLogic;
 
 namespace AlroVik.Utils.License

@@ -13,6 +13,9 @@ namespace GalsaLio.com.alralio.www
     public delegate void RegisterProductWithCustomerNameCompletedEventHandler(object sender, RegisterProductWithCustomerNameCompletedEventArgs e);
 
     [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Web.Services", "4.0.30319.34209")]
+    public delegate void GetActivationInfoCompletedEventHandler(object sender, GetActivationInfoCompletedEventArgs e);
+
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Web.Services", "4.0.30319.34209")]
     public delegate void UnregisterProductCompletedEventHandler(object sender, UnregisterProductCompletedEventArgs e);
 
 }
