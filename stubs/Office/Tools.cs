@@ -84,7 +84,7 @@ namespace Microsoft.Office.Tools.Ribbon
     /// <summary>Makes the ribbon objects and knows the ribbons made over it.</summary>
     public class RibbonFactory
     {
-        internal readonly List<RibbonBase> Ribbons = new List<RibbonBase>();
+        public readonly List<RibbonBase> Ribbons = new List<RibbonBase>();
         public RibbonTab CreateRibbonTab() { return new RibbonTab(); }
         public RibbonGroup CreateRibbonGroup() { return new RibbonGroup(); }
         public RibbonButton CreateRibbonButton() { return new RibbonButton(); }

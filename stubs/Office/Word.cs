@@ -135,6 +135,7 @@ namespace Microsoft.Office.Interop.Word
         public Selection Selection { get; private set; }
         public float Width { get; set; } = 800;
         public float Height { get; set; } = 600;
+        public int Hwnd { get; set; }
 
         /// <summary>Makes this the active window and raises WindowActivate.</summary>
         public void Activate()

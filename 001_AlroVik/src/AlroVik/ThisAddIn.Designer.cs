@@ -1,3 +1,9 @@
+#if WORD
+using HostApplication = Microsoft.Office.Interop.Word.Application;
+#else
+using HostApplication = Microsoft.Office.Interop.PowerPoint.Application;
+#endif
+
 namespace AlroVik
 {
     /// <summary>
@@ -6,13 +12,13 @@ namespace AlroVik
     /// </summary>
     public sealed partial class ThisAddIn
     {
-        internal Microsoft.Office.Interop.PowerPoint.Application Application;
+        internal HostApplication Application;
         internal Microsoft.Office.Tools.CustomTaskPaneCollection CustomTaskPanes;
 
         public event System.EventHandler Startup;
         public event System.EventHandler Shutdown;
 
-        public ThisAddIn(Microsoft.Office.Tools.Factory factory, Microsoft.Office.Interop.PowerPoint.Application application)
+        public ThisAddIn(Microsoft.Office.Tools.Factory factory, HostApplication application)
         {
             Globals.Factory = factory;
             Globals.ThisAddIn = this;

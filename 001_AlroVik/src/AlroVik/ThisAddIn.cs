@@ -11,7 +11,6 @@ using AlraLio.Printing;
 using AlroVik.Utils.License;
 using AlroVik.Windows;
 using GalsaLio.Properties;
-using Microsoft.Office.Interop.PowerPoint;
 using Microsoft.Office.Tools;
 using PrivoTec;
 using ServiceToolLibrary.ActivationLogic;
@@ -21,8 +20,9 @@ using TwilightPlugin;
 namespace AlroVik
 {
     /// <summary>
-    /// The PowerPoint add-in: checks the licence, reads the settings, and gives every document
-    /// window its colours pane; prints through the colour engine while it is enabled.
+    /// The add-in's start, shared by PowerPoint and Word: checks the licence, reads the settings,
+    /// and prints through the colour engine while it is enabled. The host's own part joins its
+    /// windows, documents and export.
     /// </summary>
     public sealed partial class ThisAddIn : IUpdateSettingsProvider
     {
@@ -44,7 +44,6 @@ namespace AlroVik
 
         private bool licensed;
         private bool enabled = true;
-        private Dictionary<DocumentWindow, CustomTaskPane> panes = new Dictionary<DocumentWindow, CustomTaskPane>();
         private PrintingHook printingHook;
         private Twilight twilight;
 
@@ -61,6 +60,8 @@ namespace AlroVik
             }
         }
 
+        partial void ReadHostSettings();
+
         private void InternalStartup()
         {
             this.Startup += new System.EventHandler(ThisAddIn_Startup);
@@ -74,6 +75,7 @@ namespace AlroVik
             Resources.Culture = new CultureInfo((string)ReadSetting("Language", "en"));
             enabled = (bool)ReadSetting("Enabled", true);
             useDefaultProfile = (bool)ReadSetting("UseDefaultProfile", true);
+            ReadHostSettings();
             string profilesFolder = Path.Combine(baseDirectory, "Profiles");
             if (Directory.Exists(profilesFolder))
             {
@@ -95,13 +97,7 @@ namespace AlroVik
 
             if (licensed)
             {
-                Application.WindowActivate += (pres, window) => { currentTaskPane = PaneFor(window); };
-                Application.WindowSelectionChange += (selection) => PowerPointSelectionChangedHandler.WindowSelectionChanged(selection, PaneFor(Application.ActiveWindow));
-                Application.PresentationClose += PresentationClosed;
-                foreach (DocumentWindow window in Application.Windows)
-                {
-                    currentTaskPane = PaneFor(window);
-                }
+                JoinHost();
             }
         }
 
@@ -123,61 +119,24 @@ namespace AlroVik
         }
 
         /// <summary>
-        /// The window's pane, made on first use. The first pane of a presentation starts it on the
-        /// last paper chosen, and from then on a change of book recolours the presentation.
+        /// Hosts the view in the window's task pane; the selection handlers find it there.
         /// </summary>
-        private CustomTaskPane PaneFor(DocumentWindow window)
+        private CustomTaskPane AddPane(MOTaskPaneView view, object window)
         {
-            if (window == null)
-            {
-                return null;
-            }
-            CustomTaskPane pane;
-            if (panes.TryGetValue(window, out pane))
-            {
-                return pane;
-            }
-            Presentation pres = window.Presentation;
-            if (!panes.Keys.Any(w => w.Presentation == pres))
-            {
-                Palettes palettes = Palettes.SharedInstance(pres);
-                if ((string)ReadSetting("LastPaper", "Coated") == "Uncoated")
-                {
-                    palettes.CurrentSpotColorPalette = palettes.UncoatedSpotColorPalette;
-                }
-                palettes.AddDelegate(() => new PresentationUpdater(pres).Update());
-            }
-
-            MOTaskPaneView view = new MOTaskPaneView(pres, window);
             view.lblLicense.Content = LicenseState();
             ElementHost elementHost = new ElementHost();
             elementHost.Dock = DockStyle.Fill;
             elementHost.Child = view;
             UserControl control = new UserControl();
             control.Controls.Add(elementHost);
-            pane = CustomTaskPanes.Add(control, "ZENVIRA® Office", window);
+            CustomTaskPane pane = CustomTaskPanes.Add(control, "ZENVIRA® Office", window);
             pane.Width = 300;
-            panes[window] = pane;
             return pane;
-        }
-
-        private void PresentationClosed(Presentation pres)
-        {
-            foreach (DocumentWindow window in panes.Keys.Where(w => w.Presentation == pres).ToList())
-            {
-                if (currentTaskPane == panes[window])
-                {
-                    currentTaskPane = null;
-                }
-                CustomTaskPanes.Remove(panes[window]);
-                panes.Remove(window);
-                Palettes.RemoveInstance(pres);
-            }
         }
 
         private IEnumerable<MOTaskPaneView> Views
         {
-            get { return panes.Values.Select(p => (MOTaskPaneView)((ElementHost)p.Control.Controls[0]).Child); }
+            get { return CustomTaskPanes.Select(p => (MOTaskPaneView)((ElementHost)p.Control.Controls[0]).Child); }
         }
 
         public void ToggleCurrentPaneVisibility()
@@ -216,14 +175,14 @@ namespace AlroVik
         }
 
         /// <summary>
-        /// Keeps the language for the next start; the resources switch when PowerPoint starts again.
+        /// Keeps the language for the next start; the resources switch when the host starts again.
         /// </summary>
         public void SwitchLanguage(string language)
         {
             AppSettings.Set("Language", language);
             foreach (MOTaskPaneView view in Views)
             {
-                view.tbLang.Text = Resources.Requires_Relaunch_PowerPoint;
+                view.tbLang.Text = RelaunchMessage;
             }
         }
 
@@ -231,11 +190,10 @@ namespace AlroVik
 
         private void Print(PrintingHook sender, string printerName, byte[] devModeW, string printToFilename)
         {
-            Presentation pres = Application.ActivePresentation;
             string pdfPath = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString() + ".pdf");
-            pres.SaveAs(pdfPath, PpSaveAsFileType.ppSaveAsPDF);
-            bool coated = Palettes.SharedInstance(pres).CurrentSpotColorPalette == Palettes.SharedInstance(pres).CoatedSpotColorPalette;
-            List<PrivoTecSpotColorPalette> books = Palettes.SharedInstance(pres).SpotColorPalettes;
+            string title = ExportActiveDocument(pdfPath);
+            Palettes palettes = ActivePalettes;
+            bool coated = palettes.CurrentSpotColorPalette == palettes.CoatedSpotColorPalette;
 
             bool cancelled = false;
             PrintProgressWindow progressWindow = new PrintProgressWindow();
@@ -247,7 +205,7 @@ namespace AlroVik
                 bool printed = false;
                 try
                 {
-                    printed = PrintDocument(pdfPath, books, coated, printerName, devModeW, printToFilename, (double progress) =>
+                    printed = PrintDocument(pdfPath, palettes.SpotColorPalettes, coated, printerName, devModeW, printToFilename, title, (double progress) =>
                     {
                         RunLoop.PerformFunctionAsynchronouslyOnMainThread(() => { progressWindow.progressBar.Value = progress * progressWindow.progressBar.Maximum; });
                         return !cancelled;
@@ -271,10 +229,10 @@ namespace AlroVik
         }
 
         /// <summary>
-        /// Converts the exported PDF to the printer's colour space, or to the default profile for
-        /// the paper, and prints it, or writes it to the print-to file.
+        /// Converts the exported PDF to the default profile for the paper, or else to the
+        /// printer's colour space, and prints it, or writes it to the print-to file.
         /// </summary>
-        internal bool PrintDocument(string pdfPath, List<PrivoTecSpotColorPalette> books, bool coated, string printerName, byte[] devModeW, string printToFilename, PrivoTecDocument.PrivoTecDocumentColorSpaceConversionDelegate progress)
+        internal bool PrintDocument(string pdfPath, List<PrivoTecSpotColorPalette> books, bool coated, string printerName, byte[] devModeW, string printToFilename, string title, PrivoTecDocument.PrivoTecDocumentColorSpaceConversionDelegate progress)
         {
             using (PrivoTecPrinter printer = PrivoTecPrinter.GetPrinterWithName(printerName))
             using (PrivoTecDocument document = new PrivoTecDocument(pdfPath))
@@ -318,7 +276,7 @@ namespace AlroVik
                     }
                     using (PrivoTecPrinterSettings settings = new PrivoTecPrinterSettings(devModeW, printerName))
                     {
-                        return printer.PrintDocument(converted, settings, PrivoTecPrinter.PrivoTecScaleType.kPrivoTecScaleToFit, true, Application.ActivePresentation.Name);
+                        return printer.PrintDocument(converted, settings, PrivoTecPrinter.PrivoTecScaleType.kPrivoTecScaleToFit, true, title);
                     }
                 }
             }
@@ -346,11 +304,6 @@ namespace AlroVik
         public string GetAppcastUrl()
         {
             return (string)ReadSetting("AppcastUrl", "http://www.alralio.com/AlroVik/appcast.xml");
-        }
-
-        public int GetMainWindow()
-        {
-            return Application.HWND;
         }
 
         public System.Drawing.Icon GetApplicationIcon()

@@ -378,6 +378,13 @@ namespace AlroVik
         }
     }
 
+    // walks from the last shape to the first, so replaced shapes do not move the ones still to be visited
+    void UpdateAllColorsInShapes(Microsoft.Office.Interop.Word.Shapes shapes)
+    {
+        for (int k = shapes.Count; k > 0; k--)
+            this.UpdateAllColorsInShape(shapes, shapes[k]);
+    }
+
     // scans and updates all ZENVIRA colors in a presentation
     void UpdateAllColorsInPresentation(Microsoft.Office.Interop.Word.Document Doc)
     {

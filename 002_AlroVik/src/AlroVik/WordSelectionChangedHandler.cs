@@ -30,9 +30,7 @@ namespace AlroVik
 
             PrivoTecSpotColor spot = null;
             bool isTextFill = false;
-            // This local shadows the static fillEnabled field, so the static field is never
-            // written here; outlineEnabled has no local and does update the static.
-            bool fillEnabled = false;
+            fillEnabled = false;
             String fillName = null;
             // -1 means "no color" to the pane; a real BGR value fits in 0 to 0xFFFFFF, so -1 can
             // never collide with one.

@@ -705,10 +705,15 @@ namespace AlroVik.Windows
 
         private void editColor_Click(object sender, RoutedEventArgs e)
         {
-            SpotColorPalette palette = Palettes.SharedInstance(pptPresentation).CurrentSpotColorPalette;
+            PrivoTecSpotColorPalette palette = Palettes.SharedInstance(pptPresentation).CurrentSpotColorPalette;
             uint colors = (uint)palette.NumberOfSpotColors;
             BBEditCustomColor renameColor = new BBEditCustomColor(pptPresentation);
             renameColor.ShowDialog();
+        }
+
+        private void UserControl_SizeChanged(object sender, SizeChangedEventArgs e)
+        {
+            Globals.ThisAddIn.Resizing = true;
         }
 
         private void UserControl_MouseUp(object sender, System.Windows.Input.MouseButtonEventArgs e)
