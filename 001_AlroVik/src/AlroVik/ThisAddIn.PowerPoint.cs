@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
 using AlroVik.Windows;
-using GalsaLio.Properties;
 using Microsoft.Office.Interop.PowerPoint;
 using Microsoft.Office.Tools;
 
@@ -14,11 +13,6 @@ namespace AlroVik
     public sealed partial class ThisAddIn
     {
         private Dictionary<DocumentWindow, CustomTaskPane> panes = new Dictionary<DocumentWindow, CustomTaskPane>();
-
-        private string RelaunchMessage
-        {
-            get { return Resources.Requires_Relaunch_PowerPoint; }
-        }
 
         private Palettes ActivePalettes
         {

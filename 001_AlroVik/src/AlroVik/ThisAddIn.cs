@@ -180,10 +180,6 @@ namespace AlroVik
         public void SwitchLanguage(string language)
         {
             AppSettings.Set("Language", language);
-            foreach (MOTaskPaneView view in Views)
-            {
-                view.tbLang.Text = RelaunchMessage;
-            }
         }
 
         #region Printing

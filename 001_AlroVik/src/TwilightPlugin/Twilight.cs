@@ -70,6 +70,9 @@ namespace TwilightPlugin
 			_initParams.Size = ( UInt32 ) Marshal.SizeOf( typeof( TwilightInitParams ) );
 			_initParams.CallbackCookie = userState;
             _initParams.DebuggingCallback = new DebuggingDelegate(updateSettingsProvider.DebuggingMessageReceived);
+            _initParams.ApplicationBusyCallback = new ApplicationBusyDelegate(updateSettingsProvider.IsApplicationBusy);
+            _initParams.UpdateCheckFinishedCallback = new UpdateCheckFinishedDelegate(updateSettingsProvider.UpdateCheckFinished);
+            _initParams.PreferredLanguage = (UInt16)updateSettingsProvider.GetLanguageId();
 
 			//Appcast URL
 			var appcastUrl = updateSettingsProvider.GetAppcastUrl();

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Linq;
 using AlraLio;
 using AlroVik.Windows;
-using GalsaLio.Properties;
 using Microsoft.Office.Interop.Word;
 using Microsoft.Office.Tools;
 
@@ -37,11 +36,6 @@ namespace AlroVik
                 textSearchEnabled = value;
                 AppSettings.Set("TextSearchEnabled", value);
             }
-        }
-
-        private string RelaunchMessage
-        {
-            get { return Resources.Requires_Relaunch_Word; }
         }
 
         private Palettes ActivePalettes

@@ -329,6 +329,7 @@ namespace AlroVik.Windows
                 language = "nl";
             }
             Globals.ThisAddIn.SwitchLanguage(language);
+            tbLang.Text = Properties.Resources.Requires_Relaunch_PowerPoint;
         }
         
         #endregion

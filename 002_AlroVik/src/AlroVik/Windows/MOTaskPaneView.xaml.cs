@@ -355,6 +355,7 @@ namespace AlroVik.Windows
                 selectedLanguage = "nl";
             }
             Globals.ThisAddIn.SwitchLanguage(selectedLanguage);
+            tbLang.Text = GalsaLio.Properties.Resources.Requires_Relaunch_Word;
         }
         /// <summary>
         /// Provides access to a list of the printers currently available.
