@@ -1,3 +1,6 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
 using System.Windows.Forms;
 using AlraLio.Printing;
 using AlroVik.Utils.License;
@@ -5,6 +8,7 @@ using GalsaLio.Properties;
 using Microsoft.Office.Tools;
 using Microsoft.Office.Tools.Ribbon;
 using Microsoft.Win32;
+using PrivoTec;
 using ServiceToolLibrary.ActivationLogic;
 using ServiceToolLibrary.Utils;
 using Xunit;
@@ -79,6 +83,33 @@ namespace AlroVik.Tests
             Assert.NotEqual(visible, addIn.currentTaskPane.Visible);
             addIn.CustomTaskPanes.Remove(addIn.currentTaskPane);
             addIn.currentTaskPane = null;
+        }
+    
+        [Fact]
+        public void PrintingConvertsThenPrintsOrWritesThePrintToFile()
+        {
+            ThisAddIn addIn = started.AddIn;
+            addIn.useDefaultProfile = false;
+            string folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
+            Directory.CreateDirectory(folder);
+            Environment.SetEnvironmentVariable("PRIVOTEC_SPOOL", folder);
+            string pdf = Path.Combine(folder, "export.pdf");
+            File.WriteAllText(pdf, "%PDF-1.4\n1 0 obj << /Type /Catalog >> endobj\ntrailer << /Root 1 0 R >>\n%%EOF\n");
+            List<PrivoTecSpotColorPalette> books = new List<PrivoTecSpotColorPalette>();
+            double progressSeen = -1;
+
+            Assert.True(addIn.PrintDocument(pdf, books, true, "PrivoTec PDF", null, null, "Deck", p => { progressSeen = p; return true; }));
+            Assert.True(File.Exists(Path.Combine(folder, "Deck.pdf")));
+            Assert.InRange(progressSeen, 0, 1);
+
+            string printTo = Path.Combine(folder, "to-file.pdf");
+            Assert.True(addIn.PrintDocument(pdf, books, false, "PrivoTec PDF", null, printTo, "Deck", null));
+            Assert.True(File.Exists(printTo));
+
+            Assert.False(addIn.PrintDocument(pdf, books, true, "PrivoTec PDF", null, Path.Combine(folder, "cancelled.pdf"), "Deck", p => false));
+            Assert.False(File.Exists(Path.Combine(folder, "cancelled.pdf")));
+            Assert.False(addIn.PrintDocument(pdf, books, true, "No such printer", null, null, "Deck", null));
+            Directory.Delete(folder, true);
         }
     }
 }
