@@ -304,7 +304,7 @@ namespace AlroVik
 
         public System.Drawing.Icon GetApplicationIcon()
         {
-            return null;
+            return System.Drawing.Icon.FromHandle(Resources.JALROVIK_symbol_rgb.GetHicon());
         }
 
         public int GetLanguageId()
