@@ -23,8 +23,7 @@ namespace AlroVik.Windows
 
         #region Constructors and Finalizers
         /// <summary>
-        /// The grid's rows and columns come from the XAML, which declares none, so no swatches are
-        /// created unless definitions are added.
+        /// The grid's rows and columns come from the XAML.
         /// </summary>
         public BBColorGrid(Presentation pres)
         {

@@ -513,10 +513,10 @@ namespace AlroVik.Windows
                             OpenFileDialog openFileDialog = new OpenFileDialog();
                             // This chooser starts in the Windows spool folder, e.g.
                             // C:\Windows\system32\spool. The other chooser keeps the dialog's
-                            // default folder and a fixed .icm/.icc filter.
+                            // default folder.
                             openFileDialog.InitialDirectory = Environment.GetFolderPath(Environment.SpecialFolder.Windows) + @"\system32\spool";
                             openFileDialog.Title = Properties.Resources.Choose_a_Color_Profile;
-                            openFileDialog.Filter = Properties.Resources.Color_Profiles;
+                            openFileDialog.Filter = Properties.Resources.Color_Profiles + " (*.icm)|*.icm|" + Properties.Resources.Color_Profiles + " (*.icc)|*.icc";
                             if (openFileDialog.ShowDialog() == DialogResult.OK)
                             {
 

@@ -550,7 +550,7 @@ namespace AlroVik.Windows
                         // The dialog starts in the spool folder under the Windows directory.
                         dialog.InitialDirectory = Environment.GetFolderPath(Environment.SpecialFolder.Windows) + "\\system32\\spool";
                         dialog.Title = GalsaLio.Properties.Resources.Choose_a_Color_Profile;
-                        dialog.Filter = GalsaLio.Properties.Resources.Color_Profiles;
+                        dialog.Filter = GalsaLio.Properties.Resources.Color_Profiles + " (*.icm)|*.icm|" + GalsaLio.Properties.Resources.Color_Profiles + " (*.icc)|*.icc";
                         if (dialog.ShowDialog() ==
                             System.Windows.Forms.DialogResult.OK)
                         {
