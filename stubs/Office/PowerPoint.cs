@@ -26,15 +26,11 @@ namespace Microsoft.Office.Interop.PowerPoint
         public int HWND { get; set; }
 
         public event SelectionEventHandler WindowSelectionChange;
-        public event PresentationEventHandler NewPresentation;
-        public event PresentationEventHandler AfterPresentationOpen;
         public event PresentationEventHandler PresentationClose;
         public event WindowEventHandler WindowActivate;
 
         // The host's side: each raises its event (the objects below call them as they change).
         public void OnWindowSelectionChange(Selection Sel) { if (WindowSelectionChange != null) WindowSelectionChange(Sel); }
-        public void OnNewPresentation(Presentation Pres) { if (NewPresentation != null) NewPresentation(Pres); }
-        public void OnAfterPresentationOpen(Presentation Pres) { if (AfterPresentationOpen != null) AfterPresentationOpen(Pres); }
         public void OnPresentationClose(Presentation Pres) { if (PresentationClose != null) PresentationClose(Pres); }
         public void OnWindowActivate(Presentation Pres, DocumentWindow Wn) { if (WindowActivate != null) WindowActivate(Pres, Wn); }
     }
@@ -46,16 +42,15 @@ namespace Microsoft.Office.Interop.PowerPoint
         internal Presentations(Application app) { this.app = app; }
 
         /// <summary>A new presentation with one slide and one window, which becomes the active one.</summary>
-        public Presentation Add() { return Make("Presentation" + ++made, "", false); }
+        public Presentation Add() { return Make("Presentation" + ++made, ""); }
         /// <summary>Opens the presentation at the path (its content is not read).</summary>
-        public Presentation Open(string FileName) { return Make(Path.GetFileName(FileName), FileName, true); }
+        public Presentation Open(string FileName) { return Make(Path.GetFileName(FileName), FileName); }
 
-        private Presentation Make(string name, string fullName, bool opened)
+        private Presentation Make(string name, string fullName)
         {
             Presentation p = new Presentation(app, name, fullName);
             Items.Add(p);
             DocumentWindow w = p.NewWindow(false);
-            if (opened) app.OnAfterPresentationOpen(p); else app.OnNewPresentation(p);
             w.Activate();
             return p;
         }

@@ -30,7 +30,6 @@ namespace Microsoft.Office.Tools
 
     public class CustomTaskPane
     {
-        private bool visible;
         internal CustomTaskPane(UserControl control, string title, object window) { Control = control; Title = title; Window = window; }
         public UserControl Control { get; private set; }
         public string Title { get; private set; }
@@ -38,13 +37,7 @@ namespace Microsoft.Office.Tools
         public int Width { get; set; } = 300;
         public int Height { get; set; } = 600;
         public MsoCTPDockPosition DockPosition { get; set; } = MsoCTPDockPosition.msoCTPDockPositionRight;
-        /// <summary>Raises VisibleChanged when it changes.</summary>
-        public bool Visible
-        {
-            get { return visible; }
-            set { if (visible == value) return; visible = value; if (VisibleChanged != null) VisibleChanged(this, EventArgs.Empty); }
-        }
-        public event EventHandler VisibleChanged;
+        public bool Visible { get; set; }
     }
 
     /// <summary>Makes the add-in's runtime objects; one ribbon factory for all its ribbons.</summary>

@@ -26,19 +26,16 @@ namespace Microsoft.Office.Interop.Word
         public Window ActiveWindow { get; internal set; }
         public Document ActiveDocument { get { return ActiveWindow == null ? null : ActiveWindow.Document; } }
         public string ActivePrinter { get; set; } = "";
-        /// <summary>Number of screen refreshes asked for.</summary>
-        public int ScreenRefreshCount { get; private set; }
-        public void ScreenRefresh() { ScreenRefreshCount++; }
+        /// <summary>Nothing to redraw here.</summary>
+        public void ScreenRefresh() { }
 
         public event SelectionEventHandler WindowSelectionChange;
-        public event DocumentEventHandler NewDocument;
         public event DocumentEventHandler DocumentOpen;
         public event DocumentCancelEventHandler DocumentBeforeClose;
         public event WindowEventHandler WindowActivate;
 
         // The host's side: each raises its event (the objects below call them as they change).
         public void OnWindowSelectionChange(Selection Sel) { if (WindowSelectionChange != null) WindowSelectionChange(Sel); }
-        public void OnNewDocument(Document Doc) { if (NewDocument != null) NewDocument(Doc); }
         public void OnDocumentOpen(Document Doc) { if (DocumentOpen != null) DocumentOpen(Doc); }
         /// <summary>Returns true when a handler cancelled the close.</summary>
         public bool OnDocumentBeforeClose(Document Doc)
@@ -66,7 +63,7 @@ namespace Microsoft.Office.Interop.Word
             Document d = new Document(app, name, fullName);
             Items.Add(d);
             Window w = d.NewWindow(false);
-            if (opened) app.OnDocumentOpen(d); else app.OnNewDocument(d);
+            if (opened) app.OnDocumentOpen(d);
             w.Activate();
             return d;
         }

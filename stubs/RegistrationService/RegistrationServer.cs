@@ -1,10 +1,8 @@
 // Stand-in for the licence server: the registration web service (SOAP 1.1, namespace
 // http://registration.example/) that GalsaLio.com.alralio.www.RegistrationWebService calls.
-// It listens on loopback only and answers RegisterProduct, RegisterProductWithCustomerName,
-// GetActivationInfo and UnregisterProduct, always refusing: no registration code, an empty
-// ActivationInfo (0 days, empty result). Any other request gets a SOAP fault.
+// It listens on loopback only and answers RegisterProduct, the one operation the add-ins call,
+// always refusing: no registration code. Any other request gets a SOAP fault.
 using System;
-using System.Collections.Generic;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
@@ -19,16 +17,7 @@ namespace RegistrationService
     {
         private const string Ns = "http://registration.example/";
         private const string SoapNs = "http://schemas.xmlsoap.org/soap/envelope/";
-        private const string Refused = "<TotalDays>0</TotalDays><RemainingDays>0</RemainingDays><Result />";
-
-        // Operation name -> content of its <name>Result</name> element (the refusal).
-        private static readonly Dictionary<string, string> Operations = new Dictionary<string, string>
-        {
-            { "RegisterProduct", "" },
-            { "RegisterProductWithCustomerName", Refused },
-            { "GetActivationInfo", Refused },
-            { "UnregisterProduct", "" },
-        };
+        private const string Operation = "RegisterProduct";
 
         private HttpListener _listener;
         private Thread _thread;
@@ -85,7 +74,7 @@ namespace RegistrationService
             string name = action.StartsWith(Ns) ? action.Substring(Ns.Length) : null;
             string body;
             int status = 200;
-            if (name == null || !Operations.ContainsKey(name))
+            if (name != Operation)
             {
                 status = 500;
                 body = Fault("soap:Client", "Unknown SOAPAction '" + action + "'.");
@@ -97,7 +86,7 @@ namespace RegistrationService
             }
             else
             {
-                body = string.Format("<{0}Response xmlns=\"{1}\"><{0}Result>{2}</{0}Result></{0}Response>", name, Ns, Operations[name]);
+                body = string.Format("<{0}Response xmlns=\"{1}\"><{0}Result></{0}Result></{0}Response>", name, Ns);
             }
             byte[] bytes = Encoding.UTF8.GetBytes("<?xml version=\"1.0\" encoding=\"utf-8\"?><soap:Envelope xmlns:soap=\"" + SoapNs
                 + "\" xmlns:xsi=\"http://www.w3.org/2001/XMLSchema-instance\" xmlns:xsd=\"http://www.w3.org/2001/XMLSchema\"><soap:Body>"

@@ -26,7 +26,11 @@ namespace AlroVik
             Application.PresentationClose += PresentationClosed;
             foreach (DocumentWindow window in Application.Windows)
             {
-                currentTaskPane = PaneFor(window);
+                CustomTaskPane pane = PaneFor(window);
+                if (window == Application.ActiveWindow)
+                {
+                    currentTaskPane = pane;
+                }
             }
         }
 

@@ -39,8 +39,8 @@ namespace AlroVik
         public string activePrinterDriver = "";
         public bool useDefaultProfile = true;
         public List<Profile> Profiles = new List<Profile>();
-        public string baseDirectory = Path.GetDirectoryName(typeof(ThisAddIn).Assembly.Location);
-        public LicensePO License = new LicensePO();
+        public string baseDirectory = Path.GetDirectoryName(new Uri(typeof(ThisAddIn).Assembly.CodeBase).LocalPath);
+        public LicensePO License;
 
         private bool licensed;
         private bool enabled = true;
@@ -85,6 +85,7 @@ namespace AlroVik
                 }
             }
 
+            License = new LicensePO();
             License.hardwareID = new ActivationProcessorWrapper(new FileUtility()).GetComputerActivationCode();
             licensed = License.GetLicense();
 

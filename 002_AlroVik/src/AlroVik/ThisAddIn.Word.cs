@@ -60,7 +60,11 @@ namespace AlroVik
             Application.DocumentBeforeClose += DocumentClosing;
             foreach (Window window in Application.Windows)
             {
-                currentTaskPane = PaneFor(window);
+                CustomTaskPane pane = PaneFor(window);
+                if (window == Application.ActiveWindow)
+                {
+                    currentTaskPane = pane;
+                }
             }
         }
 
