@@ -672,8 +672,8 @@ void PrivoTecPrinterGetPrinters(Printer **out, uint32_t *count) {
     *count = 1;
 }
 
-/* 0 when both are the same printer, as PrivoTecPrinter.Equals reads it */
-int PrivoTecPrinterIsEqualTo(Printer *a, Printer *b) { return a && b && !strcmp(a->name, b->name) ? 0 : 1; }
+/* 1 when both are the same printer, as the engine's other equality calls answer */
+int PrivoTecPrinterIsEqualTo(Printer *a, Printer *b) { return a && b && !strcmp(a->name, b->name); }
 void PrivoTecPrinterDelete(Printer *p) { (void)p; /* printers belong to the engine */ }
 Space *PrivoTecPrinterGetDefaultColorSpace(Printer *p) { return p ? printer()->def : NULL; }
 Space *PrivoTecPrinterGetCurrentColorSpace(Printer *p) { return p ? printer()->cur : NULL; }

@@ -23,6 +23,11 @@ namespace AlroVik.Tests
 
             PrivoTecPrinter printer = PrivoTecPrinter.GetPrinters().Single();
             Assert.Equal(printer.Name, PrivoTecPrinter.GetPrinterWithName(printer.Name).Name);
+            Assert.Equal(printer, PrivoTecPrinter.GetPrinterWithName(printer.Name));
+            using (PrivoTecPrinterSettings settings = new PrivoTecPrinterSettings(null, printer.Name))
+            {
+                Assert.NotEqual(default(PrivoTecPrinterSettings.PrivoTecPrinterSettingsPageFormat), settings.PageFormat);
+            }
             Assert.False(string.IsNullOrEmpty(printer.DriverName));
             Assert.Null(PrivoTecPrinter.GetPrinterWithName("No such printer"));
         }

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Text;
 using Microsoft.Office.Interop.PowerPoint;
 using System.IO;
@@ -25,13 +26,21 @@ namespace AlroVik
         }
         public String Modify()
         {
-            FileStream sourceStream = File.OpenRead(sourceFilename);
-            FileStream dstStream = File.Create(dstFilename);
-            
-            DoMods(sourceStream, dstStream);
-
-            sourceStream.Close();
-            dstStream.Close();
+            using (FileStream sourceStream = File.OpenRead(sourceFilename))
+            using (FileStream dstStream = File.Create(dstFilename))
+            {
+                try
+                {
+                    DoMods(sourceStream, dstStream);
+                }
+                catch (Exception)
+                {
+                    // A failed modification leaves no partial output behind.
+                    dstStream.Close();
+                    File.Delete(dstFilename);
+                    throw;
+                }
+            }
             return dstFilename;
         }
         private void copyFile( String src, String dst )
@@ -165,12 +174,9 @@ namespace AlroVik
             // yields "185 C", and then "185" once the suffix is removed.
             String name = inputDict.Substring( nameStartIndex + matchStr.Length + 1, nameEndIndex - (nameStartIndex + matchStr.Length + 1) );
 
-            // These replacements remove the coated/uncoated suffix anywhere in the name, not only
-            // at its end.
-            name = name.Replace(" C", "");
-            name = name.Replace(" c", "");
-            name = name.Replace(" U", "");
-            name = name.Replace(" u", "");
+            // Only a coated/uncoated suffix at the end of the name is removed.
+            if (name.EndsWith(" C") || name.EndsWith(" c") || name.EndsWith(" U") || name.EndsWith(" u"))
+                name = name.Substring(0, name.Length - 2);
             PrivoTec.PrivoTecSpotColor matchingSpot = Palettes.SharedInstance(pptPresentation).CurrentSpotColorPalette.FindSpotColorByNumber( name );
             if ( matchingSpot == null ) 
             {
@@ -186,6 +192,10 @@ namespace AlroVik
             {
                 res = ReplaceStringWithStringInRange( res, deviceCMYKStartIndex, deviceCMYKStr.Length, "/DeviceRGB" );
             }
+            else
+            {
+                return inputDict;
+            }
 
             //Components must be 3 now.
             String nComponentsStr = "/NComponents 4";
@@ -199,9 +209,9 @@ namespace AlroVik
             //Replace Colorspace and Components in Tint Tranform
             double[] deviceRGBColor = matchingSpot.DeviceRGBColor.components;
             String tintTransComponentsStr = "/Components [ ";
-            tintTransComponentsStr += String.Format("{0:0.0000}", deviceRGBColor[0]) + " ";
-            tintTransComponentsStr += String.Format("{0:0.0000}", deviceRGBColor[1]) + " ";
-            tintTransComponentsStr += String.Format("{0:0.0000}", deviceRGBColor[2]) + " ";
+            tintTransComponentsStr += String.Format(CultureInfo.InvariantCulture, "{0:0.0000}", deviceRGBColor[0]) + " ";
+            tintTransComponentsStr += String.Format(CultureInfo.InvariantCulture, "{0:0.0000}", deviceRGBColor[1]) + " ";
+            tintTransComponentsStr += String.Format(CultureInfo.InvariantCulture, "{0:0.0000}", deviceRGBColor[2]) + " ";
             tintTransComponentsStr += "]";
             String beginTintTransComponentsStr = "/Components [";
             int compStartIndex = res.IndexOf( beginTintTransComponentsStr );
@@ -216,7 +226,7 @@ namespace AlroVik
             }
 
             // Replaces everything from "/Components [" through the first "]" with the three RGB
-            // values, written with four decimals.
+            // values, written with four decimals and a '.' whatever the user's locale.
             res = ReplaceStringWithStringInRange( res, compStartIndex, ( compEndIndex + 1 - compStartIndex ), tintTransComponentsStr );
 
             return res;

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using Microsoft.Win32;
 using System.Windows;
 using System.Threading;
@@ -26,12 +27,13 @@ namespace AlroVik
         }
 
         /// <summary>
-        /// Retries every 3 s with no limit until the copy succeeds, blocking the calling thread
-        /// meanwhile.
+        /// Retries every 3 s, at most three times, while the source exists; then the error is
+        /// thrown.
         /// </summary>
         void copyFile(string src, string dst)
         {
             bool copied = false;
+            int attempts = 0;
             
             while (!copied)
             {
@@ -41,7 +43,7 @@ namespace AlroVik
                     copied = true;
 
                 }
-                catch (Exception)
+                catch (Exception) when (File.Exists(src) && ++attempts < 3)
                 {
                     Thread.Sleep(3000); 
                 }
@@ -50,8 +52,9 @@ namespace AlroVik
         }
 
         /// <summary>
-        /// Keyed by file name without extension, so same-named files from different folders share
-        /// one copy. An existing copy is never replaced.
+        /// Keyed by file name without extension. A stored copy with other content belongs to
+        /// another file of the same name, so a numbered name is taken ("logo_1.eps"). An existing
+        /// copy is never replaced.
         /// </summary>
         private string StoreEPSIfNeeded(string filename)
         {
@@ -73,6 +76,11 @@ namespace AlroVik
             }
             string directory2 = directory;
             directory = directory2 + "\\" + Path.GetFileNameWithoutExtension(filename) +".eps";
+            int count = 1;
+            while (File.Exists(directory) && !File.ReadAllBytes(directory).SequenceEqual(File.ReadAllBytes(filename)))
+            {
+                directory = directory2 + "\\" + Path.GetFileNameWithoutExtension(filename) + "_" + count++ + ".eps";
+            }
             if (!File.Exists(directory))
             {
                 copyFile(filename,directory);
@@ -80,7 +88,7 @@ namespace AlroVik
             return directory;
         }
         /// <summary>
-        /// One output file per source name and palette name, so "logo.eps" with palette "Coated"
+        /// One output file per stored copy and palette name, so "logo.eps" with palette "Coated"
         /// gives "logo_Coated.eps".
         /// </summary>
         private string pathForConvertedEPS(string sourceFilename, string postfix)
@@ -109,13 +117,19 @@ namespace AlroVik
         /// </summary>
         public string Modify()  // Returns name of converted file 
         {
-            storedSourceFile = StoreEPSIfNeeded(sourceFilename); 
+            try
+            {
+                storedSourceFile = StoreEPSIfNeeded(sourceFilename);
+            }
+            catch (Exception)
+            {
+                return null;
+            }
 
             string currPale = Palettes.SharedInstance(pptPresentation).CurrentSpotColorPalette.Name;
             
-            string outFilename = pathForConvertedEPS(sourceFilename, currPale);
-            // A cached result is returned without reconverting, even if the source has changed
-            // since.
+            string outFilename = pathForConvertedEPS(storedSourceFile, currPale);
+            // A cached result for this stored copy is returned without converting again.
             if (File.Exists(outFilename))
             {
                 return outFilename;

@@ -33,134 +33,99 @@ namespace AlroVik
         public static void WindowSelectionChanged(Microsoft.Office.Interop.PowerPoint.Selection Sel, CustomTaskPane taskPane)
         {
             isWindowSelectionChange = true;
-            PrivoTecSpotColor color = null;
-            bool isText = false;
-            fillEnabled = false;
-            string fillColor = null;
-            int fillBGR = -1;
-            outlineEnabled = false;
-            string outlineColor = null;
-            int outlineBGR = -1;
-
-
-            if (Sel == null)
+            try
             {
+                PrivoTecSpotColor color = null;
+                bool isText = false;
                 fillEnabled = false;
-                fillColor = null;
-                fillBGR = -1;
+                string fillColor = null;
+                int fillBGR = -1;
                 outlineEnabled = false;
-                outlineColor = null;
-                outlineBGR = -1;
-            }
-            else
-            {
-                if (Sel.Type == PpSelectionType.ppSelectionShapes)
+                string outlineColor = null;
+                int outlineBGR = -1;
+
+
+                if (Sel == null)
                 {
-                    fillEnabled = true;
-                    outlineEnabled = true;
-                    int bgrColor = 0;
-                    // With several shapes selected, each shape overwrites the values, so the last
-                    // shape wins. The view is not updated at all for more than one shape.
-                    foreach (Shape shape in Sel.ShapeRange)
+                    fillEnabled = false;
+                    fillColor = null;
+                    fillBGR = -1;
+                    outlineEnabled = false;
+                    outlineColor = null;
+                    outlineBGR = -1;
+                }
+                else
+                {
+                    if (Sel.Type == PpSelectionType.ppSelectionShapes)
                     {
-						// A chart turns off fill and outline. A later non-chart shape in the same
-						// range turns only the values back on, not the flags.
-						if (shape.HasChart == MsoTriState.msoTrue)
-						{
-							fillEnabled = false;
-							outlineEnabled = false;
-						}
-						else if (shape.HasTable == MsoTriState.msoTrue)
+                        fillEnabled = true;
+                        outlineEnabled = true;
+                        int bgrColor = 0;
+                        // With several shapes selected, each shape overwrites the values, so the last
+                        // shape wins. The view is not updated at all for more than one shape.
+                        foreach (Shape shape in Sel.ShapeRange)
                         {
-                            // Tables offer fill only. A selected cell's colour is read first and
-                            // then always replaced by the table background, so the background is
-                            // what gets shown.
-                            outlineEnabled = false;
-                            Microsoft.Office.Interop.PowerPoint.Table table = shape.Table;
-                            foreach (Microsoft.Office.Interop.PowerPoint.Column column in table.Columns)
+							// A chart turns off fill and outline. A later non-chart shape in the same
+							// range turns only the values back on, not the flags.
+							if (shape.HasChart == MsoTriState.msoTrue)
+							{
+								fillEnabled = false;
+								outlineEnabled = false;
+							}
+							else if (shape.HasTable == MsoTriState.msoTrue)
                             {
-                                foreach (Microsoft.Office.Interop.PowerPoint.Cell cell in column.Cells)
+                                // Tables offer fill only. A selected cell's colour is shown; with no
+                                // cell selected, the table background is.
+                                outlineEnabled = false;
+                                bool cellSelected = false;
+                                Microsoft.Office.Interop.PowerPoint.Table table = shape.Table;
+                                foreach (Microsoft.Office.Interop.PowerPoint.Column column in table.Columns)
                                 {
-                                    if (cell.Selected)
+                                    foreach (Microsoft.Office.Interop.PowerPoint.Cell cell in column.Cells)
                                     {
-                                        Shape cellShape = cell.Shape;
-                                        bgrColor = cellShape.Fill.ForeColor.RGB;
-                                        fillBGR = bgrColor;
-                                        // A colour counts as a spot colour only if the palette
-                                        // finds an exact BGR match and the fill is visible.
-                                        // Otherwise fillColor stays null while fillBGR still holds
-                                        // the raw colour.
-                                        color = Palettes.SharedInstance(Sel.Application.ActivePresentation).CurrentSpotColorPalette.FindSpotColorByBGR(bgrColor);
-                                        if (color != null && cellShape.Fill.Visible == Microsoft.Office.Core.MsoTriState.msoTrue)
+                                        if (cell.Selected)
                                         {
-                                            fillColor = color.Number;
-                                        }
-                                        else
-                                        {
-                                            fillColor = null;
+                                            cellSelected = true;
+                                            Shape cellShape = cell.Shape;
+                                            bgrColor = cellShape.Fill.ForeColor.RGB;
+                                            fillBGR = bgrColor;
+                                            // A colour counts as a spot colour only if the palette
+                                            // finds an exact BGR match and the fill is visible.
+                                            // Otherwise fillColor stays null while fillBGR still holds
+                                            // the raw colour.
+                                            color = Palettes.SharedInstance(Sel.Application.ActivePresentation).CurrentSpotColorPalette.FindSpotColorByBGR(bgrColor);
+                                            if (color != null && cellShape.Fill.Visible == Microsoft.Office.Core.MsoTriState.msoTrue)
+                                            {
+                                                fillColor = color.Number;
+                                            }
+                                            else
+                                            {
+                                                fillColor = null;
+                                            }
                                         }
                                     }
                                 }
-                            }
-                            bgrColor = table.Background.Fill.ForeColor.RGB;
-                            fillBGR = bgrColor;
-                            color = Palettes.SharedInstance(Sel.Application.ActivePresentation).CurrentSpotColorPalette.FindSpotColorByBGR(bgrColor);
-                            if (color != null && table.Background.Fill.Visible == Microsoft.Office.Core.MsoTriState.msoTrue)
-                            {
-                                fillColor = color.Number;
-                            }
-                            else
-                            {
-                                fillColor = null;
-                            }
-                        }
-                        else
-                        {
-                            bgrColor = shape.Fill.ForeColor.RGB;
-                            fillBGR = bgrColor;
-                            color = Palettes.SharedInstance(Sel.Application.ActivePresentation).CurrentSpotColorPalette.FindSpotColorByBGR(bgrColor);
-                            if (color != null && shape.Fill.Visible == Microsoft.Office.Core.MsoTriState.msoTrue)
-                            {
-                                fillColor = color.Number;
+                                if (!cellSelected)
+                                {
+                                    bgrColor = table.Background.Fill.ForeColor.RGB;
+                                    fillBGR = bgrColor;
+                                    color = Palettes.SharedInstance(Sel.Application.ActivePresentation).CurrentSpotColorPalette.FindSpotColorByBGR(bgrColor);
+                                    if (color != null && table.Background.Fill.Visible == Microsoft.Office.Core.MsoTriState.msoTrue)
+                                    {
+                                        fillColor = color.Number;
+                                    }
+                                    else
+                                    {
+                                        fillColor = null;
+                                    }
+                                }
                             }
                             else
                             {
-                                fillColor = null;
-                            }
-
-                            bgrColor = shape.Line.ForeColor.RGB;
-                            outlineBGR = bgrColor;
-                            color = Palettes.SharedInstance(Sel.Application.ActivePresentation).CurrentSpotColorPalette.FindSpotColorByBGR(bgrColor);
-                            if (color != null && shape.Line.Visible == Microsoft.Office.Core.MsoTriState.msoTrue)
-                            {
-                                outlineColor = color.Number;
-                            }
-                            else
-                            {
-                                outlineColor = null;
-                            }
-                        }
-                    }
-                }
-                else if (Sel.Type == PpSelectionType.ppSelectionText)
-                {
-                    foreach (Shape shape in Sel.ShapeRange)
-                    {
-                        if (shape.HasTextFrame == Microsoft.Office.Core.MsoTriState.msoTrue)
-                        {
-                            // An empty text range means the caret sits in a text frame, so the
-                            // colours of its containing shape are shown instead of the text
-                            // colour.
-                            if (Sel.TextRange.Count == 0)
-                            {
-                                TextFrame textFrame = (TextFrame)Sel.TextRange.Parent;
-                                Shape textShape = (Shape)textFrame.Parent;
-                                fillEnabled = true;
-                                outlineEnabled = true;
-                                int bgrColor = textShape.Fill.ForeColor.RGB;
+                                bgrColor = shape.Fill.ForeColor.RGB;
                                 fillBGR = bgrColor;
                                 color = Palettes.SharedInstance(Sel.Application.ActivePresentation).CurrentSpotColorPalette.FindSpotColorByBGR(bgrColor);
-                                if (color != null && textShape.Fill.Visible == Microsoft.Office.Core.MsoTriState.msoTrue)
+                                if (color != null && shape.Fill.Visible == Microsoft.Office.Core.MsoTriState.msoTrue)
                                 {
                                     fillColor = color.Number;
                                 }
@@ -168,10 +133,11 @@ namespace AlroVik
                                 {
                                     fillColor = null;
                                 }
-                                bgrColor = textShape.Line.ForeColor.RGB;
+
+                                bgrColor = shape.Line.ForeColor.RGB;
                                 outlineBGR = bgrColor;
                                 color = Palettes.SharedInstance(Sel.Application.ActivePresentation).CurrentSpotColorPalette.FindSpotColorByBGR(bgrColor);
-                                if (color != null && textShape.Line.Visible == Microsoft.Office.Core.MsoTriState.msoTrue)
+                                if (color != null && shape.Line.Visible == Microsoft.Office.Core.MsoTriState.msoTrue)
                                 {
                                     outlineColor = color.Number;
                                 }
@@ -180,51 +146,95 @@ namespace AlroVik
                                     outlineColor = null;
                                 }
                             }
-                            else
+                        }
+                    }
+                    else if (Sel.Type == PpSelectionType.ppSelectionText)
+                    {
+                        foreach (Shape shape in Sel.ShapeRange)
+                        {
+                            if (shape.HasTextFrame == Microsoft.Office.Core.MsoTriState.msoTrue)
                             {
-                                // Selected text shows its font colour as the fill. Outline is
-                                // disabled, and fill visibility is not checked.
-                                isText = true;
-                                fillEnabled = true;
-                                outlineEnabled = false;
-                                int bgrColor = Sel.TextRange.Font.Color.RGB;
-                                fillBGR = bgrColor;
-                                color = Palettes.SharedInstance(Sel.Application.ActivePresentation).CurrentSpotColorPalette.FindSpotColorByBGR(bgrColor);
-                                if (color != null)
+                                // An empty text range means the caret sits in a text frame, so the
+                                // colours of its containing shape are shown instead of the text
+                                // colour.
+                                if (Sel.TextRange.Count == 0)
                                 {
-                                    fillColor = color.Number;
+                                    TextFrame textFrame = (TextFrame)Sel.TextRange.Parent;
+                                    Shape textShape = (Shape)textFrame.Parent;
+                                    fillEnabled = true;
+                                    outlineEnabled = true;
+                                    int bgrColor = textShape.Fill.ForeColor.RGB;
+                                    fillBGR = bgrColor;
+                                    color = Palettes.SharedInstance(Sel.Application.ActivePresentation).CurrentSpotColorPalette.FindSpotColorByBGR(bgrColor);
+                                    if (color != null && textShape.Fill.Visible == Microsoft.Office.Core.MsoTriState.msoTrue)
+                                    {
+                                        fillColor = color.Number;
+                                    }
+                                    else
+                                    {
+                                        fillColor = null;
+                                    }
+                                    bgrColor = textShape.Line.ForeColor.RGB;
+                                    outlineBGR = bgrColor;
+                                    color = Palettes.SharedInstance(Sel.Application.ActivePresentation).CurrentSpotColorPalette.FindSpotColorByBGR(bgrColor);
+                                    if (color != null && textShape.Line.Visible == Microsoft.Office.Core.MsoTriState.msoTrue)
+                                    {
+                                        outlineColor = color.Number;
+                                    }
+                                    else
+                                    {
+                                        outlineColor = null;
+                                    }
                                 }
                                 else
                                 {
-                                    fillColor = null;
+                                    // Selected text shows its font colour as the fill. Outline is
+                                    // disabled, and fill visibility is not checked.
+                                    isText = true;
+                                    fillEnabled = true;
+                                    outlineEnabled = false;
+                                    int bgrColor = Sel.TextRange.Font.Color.RGB;
+                                    fillBGR = bgrColor;
+                                    color = Palettes.SharedInstance(Sel.Application.ActivePresentation).CurrentSpotColorPalette.FindSpotColorByBGR(bgrColor);
+                                    if (color != null)
+                                    {
+                                        fillColor = color.Number;
+                                    }
+                                    else
+                                    {
+                                        fillColor = null;
+                                    }
+                                    outlineColor = null;
+                                    outlineBGR = -1;
                                 }
-                                outlineColor = null;
-                                outlineBGR = -1;
+                            }
+                        }
+                    }
+                }
+                if (taskPane != null)
+                {
+                    // Assumes the pane's first control is an ElementHost. The cast throws if it is
+                    // some other control, so the null checks only cover a null child.
+                    ElementHost e = (ElementHost)taskPane.Control.Controls[0];
+                    if (e != null)
+                    {
+                        MOTaskPaneView view = (MOTaskPaneView)e.Child;
+                        if (view != null)
+                        {
+                            if (Sel == null || Sel.Type != PpSelectionType.ppSelectionShapes || Sel.ShapeRange.Count <= 1)
+                            {
+                                view.updateColorInfo(fillEnabled, fillColor, fillBGR, outlineEnabled, outlineColor, outlineBGR, isText);
                             }
                         }
                     }
                 }
             }
-            if (taskPane != null)
+            finally
             {
-                // Assumes the pane's first control is an ElementHost. The cast throws if it is
-                // some other control, so the null checks only cover a null child.
-                ElementHost e = (ElementHost)taskPane.Control.Controls[0];
-                if (e != null)
-                {
-                    MOTaskPaneView view = (MOTaskPaneView)e.Child;
-                    if (view != null)
-                    {
-                        if (Sel == null || Sel.Type != PpSelectionType.ppSelectionShapes || Sel.ShapeRange.Count <= 1)
-                        {
-                            view.updateColorInfo(fillEnabled, fillColor, fillBGR, outlineEnabled, outlineColor, outlineBGR, isText);
-                        }
-                    }
-                }
+                // Reset even when an exception escapes above, so the update methods leave their
+                // guarded mode.
+                isWindowSelectionChange = false;
             }
-            // Not reset if an exception escapes above, which would leave the update methods in
-            // their guarded mode.
-            isWindowSelectionChange = false;
         }
         /// <summary>
         /// A null colour clears the fill or line by making it invisible and white. During a

@@ -209,7 +209,10 @@ namespace PrivoTec {
 
 		public PrivoTecRect GetBox(PrivoTecDocumentBox boxType) {
 			PrivoTecRect result = new PrivoTecRect();
-			PrivoTecDocumentGetBox(ClassPtr, boxType, ref result);
+			PrivoTecError error = PrivoTecDocumentGetBox(ClassPtr, boxType, ref result);
+			if (error != PrivoTecError.kPrivoTecErrorNoError) {
+				PrivoTecException.Raise("Box unavailable: " + error);
+			}
 			return result;
 		}
 	}

@@ -80,7 +80,11 @@ namespace PrivoTec
             get
             {
                 PrivoTecPrinterSettingsPageFormat format = new PrivoTecPrinterSettingsPageFormat();
-                PrivoTecPrinterSettingsGetPageFormat(ClassPtr, ref format);
+                PrivoTecError error = PrivoTecPrinterSettingsGetPageFormat(ClassPtr, ref format);
+                if (error != PrivoTecError.kPrivoTecErrorNoError)
+                {
+                    PrivoTecException.Raise("Page format unavailable: " + error);
+                }
                 return format;
             }
         }
@@ -98,12 +102,12 @@ namespace PrivoTec
 
         /// <summary>
         /// Filled by the native call through ref. The field order and types must match the native
-        /// layout, so do not reorder them.
+        /// layout, so do not reorder them. The name stays the engine's, so it is kept as its
+        /// pointer: a struct field takes no custom marshaler.
         /// </summary>
         public struct PrivoTecPrinterSettingsPageFormat
         {
-            [MarshalAs(UnmanagedType.CustomMarshaler, MarshalType = "AlraLio.Marshaler.UTF8Marshaler")]
-            private String name;
+            private IntPtr name;
             private Double width, length, left, bottom, right, top;
         }
 

@@ -36,8 +36,7 @@ namespace PrivoTec
 
 		protected internal PrivoTecSpotColorPalette(IntPtr scRef, bool isOwned) : base(scRef, isOwned)
 		{
-			// The cache is sized once from the count at construction; AddSpotColor does not resize
-			// it.
+			// The cache is sized from the count at construction; AddSpotColor grows it.
 			cachedSpotColors = new PrivoTecSpotColor[(long)NumberOfSpotColors];
 		}
 
@@ -151,6 +150,7 @@ namespace PrivoTec
 		{
 			IntPtr csPtr = cs.ClassPtr;
 			PrivoTecSpotColorPaletteAddSpotColor(ClassPtr, csPtr);
+			Array.Resize(ref cachedSpotColors, (int)NumberOfSpotColors);
 		}
 
 		public void EditSpotColor(string name, double[] lab, double[] rgb, uint custID)

@@ -24,13 +24,21 @@ namespace AlroVik
         public string Modify() {
             // Both streams stay open for the whole rewrite because DoMods reads back from the
             // input while writing the output.
-            System.IO.FileStream streamInput = System.IO.File.OpenRead(sourceFilename);
-            System.IO.FileStream streamOutput = System.IO.File.Create(dstFilename);
-
-            DoMods(streamInput, streamOutput);
-
-            streamInput.Close();
-            streamOutput.Close();
+            using (System.IO.FileStream streamInput = System.IO.File.OpenRead(sourceFilename))
+            using (System.IO.FileStream streamOutput = System.IO.File.Create(dstFilename))
+            {
+                try
+                {
+                    DoMods(streamInput, streamOutput);
+                }
+                catch (Exception)
+                {
+                    // A failed rewrite leaves no partial output behind.
+                    streamOutput.Close();
+                    System.IO.File.Delete(dstFilename);
+                    throw;
+                }
+            }
 
             return dstFilename;
                 
@@ -159,11 +167,9 @@ namespace AlroVik
             // yields "185 C", and then "185" once the suffixes are stripped.
             string name = inputDict.Substring(start + needle.Length + 1, endName - (start + needle.Length + 1));
 
-            // These replacements apply anywhere in the name, not only at its end.
-            name = name.Replace(" C", "");
-            name = name.Replace(" c", "");
-            name = name.Replace(" U", "");
-            name = name.Replace(" u", "");
+            // Only a suffix at the end of the name is stripped.
+            if (name.EndsWith(" C") || name.EndsWith(" c") || name.EndsWith(" U") || name.EndsWith(" u"))
+                name = name.Substring(0, name.Length - 2);
 
 
             PrivoTec.PrivoTecSpotColor spotColor = Palettes.SharedInstance(pptPresentation).CurrentSpotColorPalette.FindSpotColorByNumber(name);
@@ -180,6 +186,10 @@ namespace AlroVik
             if (cspaceIndex > 0)
             {
                 modifiedString = ReplaceStringWithStringInRange(modifiedString, cspaceIndex, sourceColorSpace.Length, "/DeviceRGB");
+            }
+            else
+            {
+                return inputDict;
             }
 
             string sourcePcomponents = "/NComponents 4";

@@ -408,6 +408,7 @@ namespace AlroVik
                 System.IO.File.Delete(outPath);
 
             System.IO.File.Copy(temp, outPath);
+            System.IO.File.Delete(temp);
 
             return true;
         }

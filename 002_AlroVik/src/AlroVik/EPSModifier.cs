@@ -1,11 +1,12 @@
 using System;
 using System.IO;
+using System.Linq;
 using PrivoTec;
 
 namespace AlroVik
 {
 	/// <summary>
-	/// Converts spot colours in an EPS to device RGB. Results are cached per source base name and
+	/// Converts spot colours in an EPS to device RGB. Results are cached per stored copy and
 	/// palette name.
 	/// </summary>
 	internal class EPSModifier
@@ -22,12 +23,13 @@ namespace AlroVik
 		}
 
 		/// <summary>
-		/// Retries every 3 seconds until the copy succeeds, with no limit. A copy that keeps
-		/// failing blocks the caller.
+		/// Retries every 3 seconds, at most three times, while the source exists; then the error
+		/// is thrown.
 		/// </summary>
 		private void copyFile(string src, string dst)
 		{
 			bool done = false;
+			int attempts = 0;
 			while (!done)
 			{
 				try
@@ -35,7 +37,7 @@ namespace AlroVik
 					File.Copy(src, dst, true);
 					done = true;
 				}
-				catch (Exception)
+				catch (Exception) when (File.Exists(src) && ++attempts < 3)
 				{
 					System.Threading.Thread.Sleep(3000);
 				}
@@ -45,7 +47,8 @@ namespace AlroVik
 
         /// <summary>
         /// Copies the source under AppData\AlraLio\AlroVik\WordOriginalEPS. An existing copy is
-        /// kept, so sources with the same base name share the first stored file.
+        /// kept; a stored copy with other content belongs to another source with the same base
+        /// name, so a numbered name is taken ("logo_1.eps").
         /// </summary>
         private string StoreEPSIfNeeded(string filename)
         {
@@ -67,7 +70,13 @@ namespace AlroVik
                 Directory.CreateDirectory(newFilePath);
             }
 
+            string folder = newFilePath;
             newFilePath = newFilePath + "\\" + Path.GetFileNameWithoutExtension(filename) + ".eps";
+            int count = 1;
+            while (File.Exists(newFilePath) && !File.ReadAllBytes(newFilePath).SequenceEqual(File.ReadAllBytes(filename)))
+            {
+                newFilePath = folder + "\\" + Path.GetFileNameWithoutExtension(filename) + "_" + count++ + ".eps";
+            }
             if (!File.Exists(newFilePath))
             {
                 copyFile(filename, newFilePath);
@@ -103,12 +112,19 @@ namespace AlroVik
 
 		public string Modify() 
         {
-            storedSourceFile = StoreEPSIfNeeded(this.sourceFilename);
+            try
+            {
+                storedSourceFile = StoreEPSIfNeeded(this.sourceFilename);
+            }
+            catch (Exception)
+            {
+                return null;
+            }
 
             var postFix = Palettes.SharedInstance(pptPresentation).CurrentSpotColorPalette.Name;
-            var returnFile = this.pathForConvertedEPS(this.sourceFilename, postFix);
+            var returnFile = this.pathForConvertedEPS(storedSourceFile, postFix);
 
-            // An existing converted file is reused without converting again.
+            // An existing converted file of this stored copy is reused without converting again.
             if (File.Exists(returnFile))
 			{
 				return returnFile;

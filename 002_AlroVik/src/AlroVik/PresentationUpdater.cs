@@ -103,9 +103,8 @@ namespace AlroVik
 
                                                         progressWindow.cancelDelegate = delegate()
                                                         {
-                                                            // Cancellation is only seen after the current
-                                                            // character's work has been queued, so at most one
-                                                            // more queued update follows the click.
+                                                            // Updates already queued see the flag and do
+                                                            // nothing, and the worker stops queueing.
                                                             searchIsCancelled = true;
                                                         };
 
@@ -142,6 +141,8 @@ namespace AlroVik
 
                     myBlock = delegate()
                                 {
+                                    if (searchIsCancelled)
+                                        return;
                                     if (y != null)
                                     {
                                         bgr = y.Font.Color;
@@ -303,10 +304,12 @@ namespace AlroVik
                         _updatingObjects.Remove(shp);
                         shp.Delete();
 
-                        // Sends the shape backward one step at a time; this stops only once the
-                        // saved position is reached.
-                        while (newShape.ZOrderPosition != z)
+                        // Sends the shape backward one step at a time; this stops once the saved
+                        // position is reached, or when a step no longer moves it (another layer).
+                        int lastZ = -1;
+                        while (newShape.ZOrderPosition != z && newShape.ZOrderPosition != lastZ)
                         {
+                            lastZ = newShape.ZOrderPosition;
                             newShape.ZOrder(Microsoft.Office.Core.MsoZOrderCmd.msoSendBackward);
                         }
 
@@ -317,9 +320,9 @@ namespace AlroVik
                     if ((hasFill == true))
                     {
                         shp.Fill.Solid();
-                        // TintAndShade is set before RGB, so the restored RGB value is applied
-                        // last.
-                        shp.Fill.ForeColor.TintAndShade = 1.0f;
+                        // TintAndShade is cleared (0, neither lighter nor darker) before RGB, so the
+                        // restored RGB value is applied last and shows as saved.
+                        shp.Fill.ForeColor.TintAndShade = 0.0f;
                         shp.Fill.ForeColor.RGB = fillRGB;
                     }
 

@@ -14,14 +14,14 @@ namespace AlroVik
 		public ScheduledTask(Action action, int timeoutMs)
 		{
 			Action = action;
-			Timer = new Timer { Interval = timeoutMs };
+			Timer = new Timer { Interval = timeoutMs, AutoReset = false };
 			Timer.Elapsed += TimerElapsed;
 		}
 
 		private void TimerElapsed(object sender, ElapsedEventArgs e)
 		{
-			// System.Timers.Timer repeats by default, so stopping on the first tick makes the
-			// action run once. This handler runs on a thread-pool thread, not the UI thread.
+			// AutoReset is off, so the timer ticks once and the action runs once. This handler runs
+			// on a thread-pool thread, not the UI thread.
 			Timer.Stop();
 			Timer.Elapsed -= TimerElapsed;
 			Timer = null;

@@ -24,75 +24,38 @@ namespace AlroVik
         public static void WindowSelectionChanged(Selection Sel, Microsoft.Office.Tools.CustomTaskPane taskPane)
         {
             // Set for the whole refresh so that ribbon events fired while the pane is being
-            // updated are told apart from user actions; it is cleared again only at the end, so an
-            // exception in between leaves it set.
+            // updated are told apart from user actions; it is cleared again at the end, also when
+            // an exception escapes.
             isWindowSelectionChange = true;
-
-            PrivoTecSpotColor spot = null;
-            bool isTextFill = false;
-            fillEnabled = false;
-            String fillName = null;
-            // -1 means "no color" to the pane; a real BGR value fits in 0 to 0xFFFFFF, so -1 can
-            // never collide with one.
-            int fillBGR = -1;
-            outlineEnabled = false;
-            String outlineName = null;
-            int outlineBGR = -1;
-
-            if (Sel != null)
+            try
             {
-                if (Sel.Type == WdSelectionType.wdSelectionNormal)
-                {
-                    // check for text fill color
-                    if (Sel.Text != "")
-                    {
-                        isTextFill = true;
-                        fillEnabled = true;
-                        outlineEnabled = false;
-                        // Word reports the color of a mixed-color text run as a single value,
-                        // which is then looked up like any other BGR.
-                        int bgr = (int)Sel.Font.Color;
-                        fillBGR = bgr;
-                        spot = Palettes.SharedInstance(Sel.Application.ActiveDocument).CurrentSpotColorPalette.FindSpotColorByBGR(bgr);
-                        if (spot != null)
-                        {
-                            fillName = spot.Number;
-                        }
-                        else
-                        {
-                            fillName = null;
-                        }
-                        outlineName = null;
-                        outlineBGR = -1;
-                    }
-                }
+                PrivoTecSpotColor spot = null;
+                bool isTextFill = false;
+                fillEnabled = false;
+                String fillName = null;
+                // -1 means "no color" to the pane; a real BGR value fits in 0 to 0xFFFFFF, so -1 can
+                // never collide with one.
+                int fillBGR = -1;
+                outlineEnabled = false;
+                String outlineName = null;
+                int outlineBGR = -1;
 
-                // For a multi-shape selection each pass overwrites the previous results, so the
-                // values reported belong to the last shape in the range.
-                if (Sel.Type == WdSelectionType.wdSelectionShape)
+                if (Sel != null)
                 {
-                    fillEnabled = true;
-                    outlineEnabled = true;
-                    int bgr;
-                    foreach (Microsoft.Office.Interop.Word.Shape shape in Sel.ShapeRange)
+                    if (Sel.Type == WdSelectionType.wdSelectionNormal)
                     {
-                        // can't do recolor on charts; indicate we'll never allow it on a chart
-                        if (shape.HasChart == Office.MsoTriState.msoTrue)
+                        // check for text fill color
+                        if (Sel.Text != "")
                         {
-                            // A chart disables both controls, but a later non-chart shape in the
-                            // same loop turns neither flag back on.
-                            fillEnabled = false;
+                            isTextFill = true;
+                            fillEnabled = true;
                             outlineEnabled = false;
-                        }
-                        else
-                        {
-                            bgr = shape.Fill.ForeColor.RGB;
+                            // Word reports the color of a mixed-color text run as a single value,
+                            // which is then looked up like any other BGR.
+                            int bgr = (int)Sel.Font.Color;
                             fillBGR = bgr;
                             spot = Palettes.SharedInstance(Sel.Application.ActiveDocument).CurrentSpotColorPalette.FindSpotColorByBGR(bgr);
-                            // A fill only gets a name when it is both in the palette and visible;
-                            // a hidden fill whose stored color happens to match still shows as
-                            // unnamed.
-                            if (spot != null && shape.Fill.Visible == Office.MsoTriState.msoTrue)
+                            if (spot != null)
                             {
                                 fillName = spot.Number;
                             }
@@ -100,66 +63,107 @@ namespace AlroVik
                             {
                                 fillName = null;
                             }
+                            outlineName = null;
+                            outlineBGR = -1;
+                        }
+                    }
 
-
-                            // The lookup is repeated for the line color because the fill and
-                            // outline of one shape can hold different palette entries.
-                            bgr = shape.Line.ForeColor.RGB;
-                            outlineBGR = bgr;
-                            spot = Palettes.SharedInstance(Sel.Application.ActiveDocument).CurrentSpotColorPalette.FindSpotColorByBGR(bgr);
-                            if (spot != null && shape.Line.Visible == Office.MsoTriState.msoTrue)
+                    // For a multi-shape selection each pass overwrites the previous results, so the
+                    // values reported belong to the last shape in the range.
+                    if (Sel.Type == WdSelectionType.wdSelectionShape)
+                    {
+                        fillEnabled = true;
+                        outlineEnabled = true;
+                        int bgr;
+                        foreach (Microsoft.Office.Interop.Word.Shape shape in Sel.ShapeRange)
+                        {
+                            // can't do recolor on charts; indicate we'll never allow it on a chart
+                            if (shape.HasChart == Office.MsoTriState.msoTrue)
                             {
-                                outlineName = spot.Number;
+                                // A chart disables both controls, but a later non-chart shape in the
+                                // same loop turns neither flag back on.
+                                fillEnabled = false;
+                                outlineEnabled = false;
                             }
                             else
                             {
-                                outlineName = null;
+                                bgr = shape.Fill.ForeColor.RGB;
+                                fillBGR = bgr;
+                                spot = Palettes.SharedInstance(Sel.Application.ActiveDocument).CurrentSpotColorPalette.FindSpotColorByBGR(bgr);
+                                // A fill only gets a name when it is both in the palette and visible;
+                                // a hidden fill whose stored color happens to match still shows as
+                                // unnamed.
+                                if (spot != null && shape.Fill.Visible == Office.MsoTriState.msoTrue)
+                                {
+                                    fillName = spot.Number;
+                                }
+                                else
+                                {
+                                    fillName = null;
+                                }
+
+
+                                // The lookup is repeated for the line color because the fill and
+                                // outline of one shape can hold different palette entries.
+                                bgr = shape.Line.ForeColor.RGB;
+                                outlineBGR = bgr;
+                                spot = Palettes.SharedInstance(Sel.Application.ActiveDocument).CurrentSpotColorPalette.FindSpotColorByBGR(bgr);
+                                if (spot != null && shape.Line.Visible == Office.MsoTriState.msoTrue)
+                                {
+                                    outlineName = spot.Number;
+                                }
+                                else
+                                {
+                                    outlineName = null;
+                                }
                             }
                         }
                     }
                 }
-            }
-            else
-            {
-                fillEnabled = false;
-                fillName = null;
-                fillBGR = -1;
-                outlineEnabled = false;
-                outlineName = null;
-                outlineBGR = -1;
-                
-            }
-
-            Microsoft.Office.Tools.CustomTaskPane cuTaskPane = taskPane;
-            if (cuTaskPane != null)
-            {
-                // The first hosted control is assumed to be an ElementHost; the cast throws rather
-                // than yielding null if the pane holds anything else.
-                System.Windows.Forms.Integration.ElementHost ElementHost1 = (System.Windows.Forms.Integration.ElementHost)cuTaskPane.Control.Controls[0];
-                if (ElementHost1 != null)
+                else
                 {
-                    MOTaskPaneView userControl = (MOTaskPaneView)ElementHost1.Child;
-                    if (userControl != null)
+                    fillEnabled = false;
+                    fillName = null;
+                    fillBGR = -1;
+                    outlineEnabled = false;
+                    outlineName = null;
+                    outlineBGR = -1;
+                
+                }
+
+                Microsoft.Office.Tools.CustomTaskPane cuTaskPane = taskPane;
+                if (cuTaskPane != null)
+                {
+                    // The first hosted control is assumed to be an ElementHost; the cast throws rather
+                    // than yielding null if the pane holds anything else.
+                    System.Windows.Forms.Integration.ElementHost ElementHost1 = (System.Windows.Forms.Integration.ElementHost)cuTaskPane.Control.Controls[0];
+                    if (ElementHost1 != null)
                     {
-                        if (Sel != null && Sel.Type == WdSelectionType.wdSelectionShape)
+                        MOTaskPaneView userControl = (MOTaskPaneView)ElementHost1.Child;
+                        if (userControl != null)
                         {
-                            // With more than one shape selected the pane is left as it was instead
-                            // of showing the last shape's colors.
-                            if (Sel.ShapeRange.Count <= 1)
+                            if (Sel != null && Sel.Type == WdSelectionType.wdSelectionShape)
+                            {
+                                // With more than one shape selected the pane is left as it was instead
+                                // of showing the last shape's colors.
+                                if (Sel.ShapeRange.Count <= 1)
+                                {
+                                    userControl.updateColorInfo(fillEnabled, fillName, fillBGR, outlineEnabled, outlineName, outlineBGR, isTextFill);
+                                }
+                            }
+                            else
                             {
                                 userControl.updateColorInfo(fillEnabled, fillName, fillBGR, outlineEnabled, outlineName, outlineBGR, isTextFill);
                             }
                         }
-                        else
-                        {
-                            userControl.updateColorInfo(fillEnabled, fillName, fillBGR, outlineEnabled, outlineName, outlineBGR, isTextFill);
-                        }
-                    }
 
+                    }
                 }
             }
-
-            isWindowSelectionChange = false;
+            finally
+            {
+                isWindowSelectionChange = false;
+            }
 
             // bug #16186: Portion of document not refreshed after color change using ribbon and options tab
             Globals.ThisAddIn.Application.ScreenRefresh();

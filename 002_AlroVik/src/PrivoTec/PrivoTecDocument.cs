@@ -249,9 +249,11 @@ namespace PrivoTec
 		public PrivoTecRect GetBox(PrivoTecDocumentBox boxType)
 		{
 			var box = new PrivoTecRect();
-			// The returned status is not checked, so after a failure the result is an all-zero
-			// rectangle.
-			PrivoTecDocumentGetBox(ClassPtr, boxType, ref box);
+			PrivoTecError error = PrivoTecDocumentGetBox(ClassPtr, boxType, ref box);
+			if (error != PrivoTecError.kPrivoTecErrorNoError)
+			{
+				PrivoTecException.Raise("Box unavailable: " + error);
+			}
 			return box;
 		}
 	}

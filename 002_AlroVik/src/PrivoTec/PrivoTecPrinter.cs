@@ -70,8 +70,8 @@ namespace PrivoTec
                 return false;
             }
 
-            // The engine decides equality, and a result of 0 counts as equal.
-            return PrivoTecPrinterIsEqualTo(ClassPtr, printer.ClassPtr) == 0 ? true : false;
+            // The engine decides equality, and a nonzero result counts as equal.
+            return PrivoTecPrinterIsEqualTo(ClassPtr, printer.ClassPtr) != 0 ? true : false;
         }
 
 

@@ -72,9 +72,9 @@ namespace PrivoTec
 			get
 			{
 				PrivoTecPrinterSettingsPageFormat pageFormat = new PrivoTecPrinterSettingsPageFormat();
-				// The returned error code is ignored, so on failure the caller gets the
-				// zero-initialised struct from line 65 rather than an exception.
-				PrivoTecPrinterSettingsGetPageFormat( ClassPtr, ref pageFormat);
+				PrivoTecError error = PrivoTecPrinterSettingsGetPageFormat( ClassPtr, ref pageFormat);
+				if (error != PrivoTecError.kPrivoTecErrorNoError)
+					PrivoTecException.Raise("Page format unavailable: " + error);
 				return pageFormat;
 			}
 		}
@@ -100,14 +100,14 @@ namespace PrivoTec
 
         /// <summary>
         /// Field order and types mirror the native page-format layout and must not be reordered,
-        /// since the struct is filled by reference across P/Invoke.
+        /// since the struct is filled by reference across P/Invoke. The name stays the engine's, so
+        /// it is kept as its pointer: a struct field takes no custom marshaler.
         /// </summary>
         public struct PrivoTecPrinterSettingsPageFormat
         {
             #region MembersData
 
-            [MarshalAs(UnmanagedType.CustomMarshaler, MarshalType = "AlraLio.Marshaler.UTF8Marshaler")]
-            string name;
+            IntPtr name;
 
             double width;
             double length;

@@ -36,8 +36,7 @@ namespace PrivoTec
 
 		protected internal PrivoTecSpotColorPalette(IntPtr scRef, bool isOwned) : base(scRef, isOwned)
 		{
-			// The cache length is fixed here from the native count; adding colours later does not
-			// grow it.
+			// The cache length is set here from the native count; AddSpotColor grows it.
 			this.cachedSpotColors = new PrivoTecSpotColor[this.NumberOfSpotColors];
 		}
 
@@ -145,8 +144,9 @@ namespace PrivoTec
 		public void AddSpotColor(PrivoTecSpotColor cs)
 		{
 			IntPtr scr = cs.ClassPtr;
-			// The cache is left as it is, so the new colour is not reachable through it.
 			PrivoTecSpotColorPalette.PrivoTecSpotColorPaletteAddSpotColor(this.ClassPtr, scr);
+			// The cache grows with the native count, so the new colour is reachable through it.
+			Array.Resize(ref this.cachedSpotColors, (int)this.NumberOfSpotColors);
 		}
 
 		public void EditSpotColor(string name, double[] lab, double[] rgb, uint custID)

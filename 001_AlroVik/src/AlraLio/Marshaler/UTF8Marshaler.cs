@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Runtime.InteropServices;
 using System.Text;
 
@@ -11,10 +12,10 @@ namespace AlraLio.Marshaler
     {
         private static UTF8Marshaler sMarshaler;
         /// <summary>
-        /// Only one pinned buffer is held at a time. A second MarshalManagedToNative before cleanup
-        /// replaces the handle, and the earlier buffer then stays pinned.
+        /// Each pinned buffer by its address, so several strings can be in flight at once and
+        /// CleanUpNativeData frees the one it is given.
         /// </summary>
-        private static GCHandle sPinnedData;
+        private static Dictionary<IntPtr, GCHandle> sPinnedData = new Dictionary<IntPtr, GCHandle>();
 
         [DllImport("msvcrt.dll", CallingConvention = CallingConvention.Cdecl)]
         private static extern int strlen(IntPtr inStr);
@@ -44,19 +45,28 @@ namespace AlraLio.Marshaler
             byte[] inBytes = Encoding.UTF8.GetBytes(inString + "\0");
 
             // Pin the data so the GC cannot move it
-            sPinnedData = GCHandle.Alloc(inBytes, GCHandleType.Pinned);
+            GCHandle pinned = GCHandle.Alloc(inBytes, GCHandleType.Pinned);
 
             // Get a pointer to it
-            IntPtr outNative = sPinnedData.AddrOfPinnedObject();
+            IntPtr outNative = pinned.AddrOfPinnedObject();
+            lock (sPinnedData)
+            {
+                sPinnedData[outNative] = pinned;
+            }
 
             return outNative;
         }
 
         public void CleanUpNativeData(IntPtr inNative)
         {
-            if (sPinnedData.IsAllocated)
+            GCHandle pinned;
+            lock (sPinnedData)
             {
-                sPinnedData.Free();
+                if (sPinnedData.TryGetValue(inNative, out pinned))
+                {
+                    sPinnedData.Remove(inNative);
+                    pinned.Free();
+                }
             }
         }
 

@@ -19,6 +19,7 @@ namespace AlroVik.Windows
 
         #region Ivars
         private Presentation pptPresentation;
+        private Rectangle selectedView;
         #endregion
 
         #region Constructors and Finalizers
@@ -118,9 +119,19 @@ namespace AlroVik.Windows
         {
             Rectangle v = (Rectangle)sender;
             // Unhooking the hover handlers keeps the clicked swatch outlined and stops a later
-            // leave from clearing the selection.
+            // leave from clearing the selection. The swatch clicked before gets them and its
+            // plain look back.
             v.MouseLeave -= view_MouseLeave;
             v.MouseEnter -= view_MouseEnter;
+            if (selectedView != null && selectedView != v)
+            {
+                selectedView.MouseLeave += view_MouseLeave;
+                selectedView.MouseEnter += view_MouseEnter;
+                selectedView.StrokeThickness = 0;
+                selectedView.Stroke = null;
+                selectedView.Margin = new System.Windows.Thickness(2, 2, 2, 2);
+            }
+            selectedView = v;
 
             PrivoTecSpotColor palette = (PrivoTecSpotColor)v.Tag;
             if (colorSelectionChanged != null)

@@ -56,7 +56,11 @@ namespace AlroVik.Windows
 
         private void saveButton_Click(object sender, RoutedEventArgs e)
         {
-
+            // A box that holds no number keeps the dialog open and saves nothing.
+            double number;
+            foreach (TextBox box in new TextBox[] { textLabl, textLaba, textLabb, textR, textG, textB })
+                if (!double.TryParse(box.Text, out number))
+                    return;
 
             double[] givenValues = new double[3] { 0, 0, 0 };
             givenValues[0] = Convert.ToDouble(textLabl.Text.ToString());

@@ -152,11 +152,10 @@ namespace AlroVik.Windows
             int index = nameBox.Text.IndexOfAny(System.IO.Path.GetInvalidFileNameChars());
             if (index > -1)
             {
-                // Assumes the bad character sits just before the caret, as it does after typing
-                // one character.
-                int pos = nameBox.SelectionStart - 1;
-                nameBox.Text = nameBox.Text.Remove(pos, 1);
-                nameBox.SelectionStart = pos;
+                // The bad character is removed where it was found; setting Text raises this again
+                // for any further one.
+                nameBox.Text = nameBox.Text.Remove(index, 1);
+                nameBox.SelectionStart = index;
                 nameBox.SelectionLength = 0;
             }
             else

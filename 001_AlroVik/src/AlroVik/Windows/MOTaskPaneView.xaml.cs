@@ -65,7 +65,7 @@ namespace AlroVik.Windows
             btnDocumentation.ToolTip = Properties.Resources.Display_AlroVik_Documentation;
             languageBox.ToolTip = Properties.Resources.Select_Language_Preference;
 
-            System.Drawing.Bitmap bmImage = new System.Drawing.Bitmap(Properties.Resources.exclamation);
+            using (System.Drawing.Bitmap bmImage = new System.Drawing.Bitmap(Properties.Resources.exclamation))
             using (MemoryStream memBmpIcc = new MemoryStream())
             {
                 bmImage.Save(memBmpIcc, System.Drawing.Imaging.ImageFormat.Png);
@@ -255,13 +255,13 @@ namespace AlroVik.Windows
                 AppSettings.Set("LastPaper", itemSelected.Content.ToString());
             }
 
-            // Index 0 selects the coated palette. Any other index, including -1, selects the
-            // uncoated one.
+            // Index 0 selects the coated palette and 1 the uncoated one. With no selection (-1) the
+            // current palette stays.
             if (mediaBox.SelectedIndex == 0)
             {
                 Palettes.SharedInstance(this.pptPresentation).CurrentSpotColorPalette = Palettes.SharedInstance(this.pptPresentation).CoatedSpotColorPalette;
             }
-            else
+            else if (mediaBox.SelectedIndex == 1)
             {
                 Palettes.SharedInstance(this.pptPresentation).CurrentSpotColorPalette = Palettes.SharedInstance(this.pptPresentation).UncoatedSpotColorPalette;
             }
@@ -418,8 +418,9 @@ namespace AlroVik.Windows
                         ColorSpaceItemWrapper itemWrapper = (ColorSpaceItemWrapper)(profileBox.SelectedItem);
                         // SelectedPrinter is read again here, after ActivePrinter was set above,
                         // so the colour space goes to the newly chosen printer and not the
-                        // previous one.
-                        this.SelectedPrinter.CurrentColorSpace = itemWrapper.ColorSpace;
+                        // previous one. With no profile selected, the printer keeps its own.
+                        if (itemWrapper != null)
+                            this.SelectedPrinter.CurrentColorSpace = itemWrapper.ColorSpace;
                     }
                 }
             }
@@ -599,8 +600,8 @@ namespace AlroVik.Windows
 
                     EPSModifier modifier = new EPSModifier(sourcePath, pptPresentation);
                     string outputEPSPath = modifier.Modify();
-                    // A null path means the EPS holds no matching colours. Either way the progress
-                    // window is dismissed on the main thread.
+                    // A null path means the EPS could not be stored or converted. Either way the
+                    // progress window is dismissed on the main thread.
                     if(outputEPSPath != null)
                     {
                         RunLoop.PerformFunctionAsynchronouslyOnMainThread(() =>

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Runtime.InteropServices;
 using System.Text;
 
@@ -11,15 +12,15 @@ namespace AlraLio.Marshaler
     internal class UTF8Marshaler : ICustomMarshaler
     {
         /// <summary>
-        /// A single shared instance and a single pinned handle serve every marshalled call.
+        /// A single shared instance serves every marshalled call.
         /// </summary>
         private static UTF8Marshaler sMarshaler;
 
         /// <summary>
-        /// This GCHandle keeps the marhsaled c string in memory until it is repleced with the next call to MarshalManagedToNative.
-        ///                  This zero byte termanted string is passes as a parameter to native code and is pinned (not moved in memory).
+        /// These GCHandles keep the marshaled c strings pinned (not moved in memory) by address
+        /// until CleanUpNativeData is given that address.
         /// </summary>
-        private static GCHandle sPinnedData;  
+        private static Dictionary<System.IntPtr, GCHandle> sPinnedData = new Dictionary<System.IntPtr, GCHandle>();
 
 
         [DllImport("msvcrt.dll", EntryPoint = "strlen", CallingConvention = CallingConvention.Cdecl)]
@@ -53,26 +54,31 @@ namespace AlraLio.Marshaler
         {
             string string_ = (string)inManaged;
 
-            // NOTE: This func could be called multiple times by native code in which case the memory that was being pointed to 
-            // by the previously returned value would no longer be pinned.(Or maybe it would because someone higher up decided to
-            // pin it and didn't let go). Because I'm not sure I am handling this ok-ish by passing over a different float with every call.
-
             byte[] byteArray = Encoding.UTF8.GetBytes(string_ + '\0');
             
             // make sure this memory is not moved whilst passing it to native code
-            sPinnedData = GCHandle.Alloc(byteArray, GCHandleType.Pinned);
+            GCHandle pinned = GCHandle.Alloc(byteArray, GCHandleType.Pinned);
             
-            // The address stays valid only while the buffer is pinned, and a later call replaces
-            // sPinnedData with a new handle.
-            return sPinnedData.AddrOfPinnedObject();
+            // The address stays valid while the buffer is pinned, until its own cleanup.
+            System.IntPtr address = pinned.AddrOfPinnedObject();
+            lock (sPinnedData)
+            {
+                sPinnedData[address] = pinned;
+            }
+            return address;
         }
 
         public void CleanUpNativeData(System.IntPtr inNative)
         {
-            // Frees whichever buffer is pinned now, whatever pointer is passed in.
-            if (sPinnedData.IsAllocated == true)
+            // Frees the buffer pinned at this address; any other pointer is left alone.
+            GCHandle pinned;
+            lock (sPinnedData)
             {
-                sPinnedData.Free();
+                if (sPinnedData.TryGetValue(inNative, out pinned))
+                {
+                    sPinnedData.Remove(inNative);
+                    pinned.Free();
+                }
             }
 
         }

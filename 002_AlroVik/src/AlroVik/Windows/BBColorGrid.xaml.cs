@@ -13,6 +13,7 @@ namespace AlroVik.Windows
 
 		public BBColorGrid.ColorSelectionHandler colorSelectionChanged;
 		private Microsoft.Office.Interop.Word.Document pptPresentation;
+		private Rectangle selectedRec;
 		public BBColorGrid(Microsoft.Office.Interop.Word.Document pres)
 		{
 			InitializeComponent();
@@ -90,9 +91,18 @@ namespace AlroVik.Windows
 			Rectangle rec = ((Rectangle)sender);
 
 			// Once clicked, the swatch stops reacting to hover, so its highlight stays and leaving
-			// it reports nothing.
+			// it reports nothing. The swatch clicked before reacts again and loses its highlight.
 			rec.MouseLeave -= view_MouseLeave;
 			rec.MouseEnter -= view_MouseEnter;
+			if (selectedRec != null && selectedRec != rec)
+			{
+				selectedRec.MouseLeave += view_MouseLeave;
+				selectedRec.MouseEnter += view_MouseEnter;
+				selectedRec.StrokeThickness = 0;
+				selectedRec.Stroke = null;
+				selectedRec.Margin = new Thickness(2, 2, 2, 2);
+			}
+			selectedRec = rec;
 
 			PrivoTecSpotColor bbsc = (PrivoTecSpotColor)rec.Tag;
 			if (colorSelectionChanged != null)

@@ -70,6 +70,7 @@ namespace AlroVik.Windows
             {
                 if (memoryStream != null)
                     ((IDisposable)memoryStream).Dispose();
+                image.Dispose();
             }
             // WPF only raises ToolTipOpening when ToolTip is non-null, so these are set to an
             // empty string. labelToolTipOpens then marks the event handled, which stops any
@@ -283,10 +284,10 @@ namespace AlroVik.Windows
             var item = (sender as System.Windows.Controls.ComboBox).SelectedItem as ComboBoxItem;
             if (item != null)
                 AppSettings.Set("LastPaper", item.Content.ToString());
-            // Index 0 selects coated. Any other index, including -1, selects uncoated.
+            // Index 0 selects coated and 1 uncoated. With no selection (-1) the current palette stays.
             if (mediaBox.SelectedIndex == 0)
                 Palettes.SharedInstance(pptPresentation).CurrentSpotColorPalette = Palettes.SharedInstance(pptPresentation).CoatedSpotColorPalette;
-            else
+            else if (mediaBox.SelectedIndex == 1)
                 Palettes.SharedInstance(pptPresentation).CurrentSpotColorPalette = Palettes.SharedInstance(pptPresentation).UncoatedSpotColorPalette;
 
             // An empty driver name means no driver has been recorded, so the profile controls are
@@ -406,10 +407,10 @@ namespace AlroVik.Windows
                     {
                         Globals.ThisAddIn.Application.ActivePrinter = printer.Name;
                         Globals.ThisAddIn.activePrinterDriver = printer.DriverName;
-                        // This strips the prefix tested above, which is 8 characters long, so the
+                        // This strips the prefix tested above, which is 9 characters long, so the
                         // driver name can match the driverName entries in Profiles.
                         if (Globals.ThisAddIn.activePrinterDriver.StartsWith("Jalrovik "))
-                            Globals.ThisAddIn.activePrinterDriver = Globals.ThisAddIn.activePrinterDriver.Remove(0, 8);
+                            Globals.ThisAddIn.activePrinterDriver = Globals.ThisAddIn.activePrinterDriver.Remove(0, 9);
                         string selectedType = mediaBox.SelectedIndex == 0 ? "Quality" : "Economy";
                         bool found = false;
                         foreach (ThisAddIn.Profile profile in Globals.ThisAddIn.Profiles)
@@ -436,10 +437,11 @@ namespace AlroVik.Windows
                             label4.Visibility = Visibility.Hidden;
                         }
 
-                        // This carries the profile currently selected in profileBox over to the
-                        // newly selected printer.
+                        // This carries the profile currently selected in profileBox, if any, over
+                        // to the newly selected printer.
                         ColorSpaceItemWrapper p = (ColorSpaceItemWrapper)profileBox.SelectedItem;
-                        SelectedPrinter.CurrentColorSpace = p.ColorSpace;
+                        if (p != null)
+                            SelectedPrinter.CurrentColorSpace = p.ColorSpace;
                     }
                 }
             }

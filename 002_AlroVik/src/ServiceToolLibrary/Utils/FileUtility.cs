@@ -24,7 +24,7 @@ namespace ServiceToolLibrary.Utils
         private const int MAX_PATH = 260;
 
         
-        [DllImport("kernel32.dll")]
+        [DllImport("kernel32.dll", SetLastError = true)]
         static extern uint GetTempFileName(string lpPathName, string lpPrefixString, uint uUnique, [Out] StringBuilder lpTempFileName);
 
         public string GetFullPath(string path)
