@@ -2,7 +2,11 @@ using System;
 using System.IO;
 using System.Threading.Tasks;
 using Xunit;
+#if WORD
+using Word = Microsoft.Office.Interop.Word;
+#else
 using PowerPoint = Microsoft.Office.Interop.PowerPoint;
+#endif
 
 namespace AlroVik.Tests
 {
@@ -10,12 +14,17 @@ namespace AlroVik.Tests
     {
         /// <summary>
         /// The source is stored before it is converted; the conversion needs the palettes, which
-        /// need WPF, so only the stored copies are checked here.
+        /// need WPF, so only the stored copies are checked here. The Word tests build this file
+        /// with WORD defined, for the Word add-in's own EPSModifier.
         /// </summary>
         [Fact]
         public void EachSourceIsStoredApartAndAMissingOneGivesNoPicture()
         {
+#if WORD
+            Word.Document pres = new Word.Application().Documents.Add();
+#else
             PowerPoint.Presentation pres = new PowerPoint.Application().Presentations.Add();
+#endif
             string missing = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString(), "logo.eps");
             Task<string> modify = Task.Run(() => new EPSModifier(missing, pres).Modify());
             Assert.True(modify.Wait(10000));
