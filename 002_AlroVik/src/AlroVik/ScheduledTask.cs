@@ -25,8 +25,15 @@ namespace AlroVik
 			Timer.Stop();
 			Timer.Elapsed -= TimerElapsed;
 			Timer = null;
-			Action();
-			TaskComplete(this, EventArgs.Empty);
+			try
+			{
+				Action();
+			}
+			finally
+			{
+				// The timer swallows an exception from the action; the task is still removed.
+				TaskComplete(this, EventArgs.Empty);
+			}
 		}
 	}
 	internal class Scheduler
