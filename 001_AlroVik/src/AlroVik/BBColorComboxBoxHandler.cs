@@ -125,8 +125,8 @@ namespace AlroVik
                 }
                 // "More Colors" is always the last item added in comboBox_DropDownOpened, so the
                 // last index opens the full dialog.
-                int num = _comboxBox.Items.IndexOf(sender);
-                if (num == (_comboxBox.Items.Count - 1))
+                int index = _comboxBox.Items.IndexOf(sender);
+                if (index == (_comboxBox.Items.Count - 1))
                 {
                    Windows.BBColorDialog picker = new BBColorDialog(_pptPresentation);
                     picker.isFill = true;
@@ -275,13 +275,13 @@ namespace AlroVik
 
             // The custom colour is the palette's last entry, the same index BBEditCustomColor
             // edits. The palette must hold at least one colour.
-            uint num = Palettes.SharedInstance(_pptPresentation).CurrentSpotColorPalette.NumberOfSpotColors;
-            PrivoTecSpotColor spotColorAtIndex1 = Palettes.SharedInstance(_pptPresentation).CurrentSpotColorPalette.GetSpotColorAtIndex((uint) (num - 1L));
+            uint count = Palettes.SharedInstance(_pptPresentation).CurrentSpotColorPalette.NumberOfSpotColors;
+            PrivoTecSpotColor customColor = Palettes.SharedInstance(_pptPresentation).CurrentSpotColorPalette.GetSpotColorAtIndex(count - 1);
             
-            ColorComboBoxItem item =(ColorComboBoxItem) GetComboxBoxItem(spotColorAtIndex1, spotColorAtIndex1.Name, false, false);
+            ColorComboBoxItem item =(ColorComboBoxItem) GetComboxBoxItem(customColor, customColor.Name, false, false);
 
             // The Tag carries the colour back to bt_PreviewMouseUp.
-            item.Tag = (object)spotColorAtIndex1;
+            item.Tag = customColor;
             item.colorSelectionChanged += new ColorComboBoxItem.ColorComboItemSelectionHandler(this.ColorItem_ColorSelectionHandler);
             _comboxBox.Items.Add(item);
             
@@ -304,12 +304,11 @@ namespace AlroVik
                 baseItem.Content = _textblock;
                 _comboxBox.Items.Add(baseItem);
 
-                foreach (PrivoTecSpotColor spotColorAt in Palettes.SharedInstance(_pptPresentation).RecentSpotColors)
+                foreach (PrivoTecSpotColor recentColor in Palettes.SharedInstance(_pptPresentation).RecentSpotColors)
                 {
-                    PrivoTecColorSpace space = spotColorAt.LabColor.ColorSpace;
                    // Marked current when it compares equal to _currentColor.
-                   item =(ColorComboBoxItem) GetComboxBoxItem(spotColorAt, spotColorAt.Name, false,spotColorAt==_currentColor);
-                    item.Tag = spotColorAt;
+                   item =(ColorComboBoxItem) GetComboxBoxItem(recentColor, recentColor.Name, false,recentColor==_currentColor);
+                    item.Tag = recentColor;
                     item.colorSelectionChanged += ColorItem_ColorSelectionHandler;
                     _comboxBox.Items.Add(item);
                 }

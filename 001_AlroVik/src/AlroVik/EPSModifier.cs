@@ -58,7 +58,6 @@ namespace AlroVik
         /// </summary>
         private string StoreEPSIfNeeded(string filename)
         {
-            DateTime a = DateTime.Now;
             string directory = System.Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + "\\AlraLio";
             if (!Directory.Exists(directory))
             {
@@ -74,18 +73,17 @@ namespace AlroVik
             {
                 Directory.CreateDirectory(directory);
             }
-            string directory2 = directory;
-            directory = directory2 + "\\" + Path.GetFileNameWithoutExtension(filename) +".eps";
+            string storedPath = directory + "\\" + Path.GetFileNameWithoutExtension(filename) +".eps";
             int count = 1;
-            while (File.Exists(directory) && !File.ReadAllBytes(directory).SequenceEqual(File.ReadAllBytes(filename)))
+            while (File.Exists(storedPath) && !File.ReadAllBytes(storedPath).SequenceEqual(File.ReadAllBytes(filename)))
             {
-                directory = directory2 + "\\" + Path.GetFileNameWithoutExtension(filename) + "_" + count++ + ".eps";
+                storedPath = directory + "\\" + Path.GetFileNameWithoutExtension(filename) + "_" + count++ + ".eps";
             }
-            if (!File.Exists(directory))
+            if (!File.Exists(storedPath))
             {
-                copyFile(filename,directory);
+                copyFile(filename,storedPath);
             }
-            return directory;
+            return storedPath;
         }
         /// <summary>
         /// One output file per stored copy and palette name, so "logo.eps" with palette "Coated"
@@ -126,9 +124,9 @@ namespace AlroVik
                 return null;
             }
 
-            string currPale = Palettes.SharedInstance(pptPresentation).CurrentSpotColorPalette.Name;
+            string paletteName = Palettes.SharedInstance(pptPresentation).CurrentSpotColorPalette.Name;
             
-            string outFilename = pathForConvertedEPS(storedSourceFile, currPale);
+            string outFilename = pathForConvertedEPS(storedSourceFile, paletteName);
             // A cached result for this stored copy is returned without converting again.
             if (File.Exists(outFilename))
             {

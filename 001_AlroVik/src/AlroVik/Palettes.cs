@@ -72,9 +72,9 @@ namespace AlroVik {
 					lab[2] = Convert.ToDouble((string)AlroVikSettings.Get("CustomColorLabb"));
 					// Settings keep RGB as 0-255 strings and the engine takes 0-1, so for example
 					// "128" becomes about 0.502.
-					rgb[0] = (double)Convert.ToDouble((string)AlroVikSettings.Get("CustomColorR")) / 255;
-					rgb[1] = (double)Convert.ToDouble((string)AlroVikSettings.Get("CustomColorG")) / 255;
-					rgb[2] = (double)Convert.ToDouble((string)AlroVikSettings.Get("CustomColorB")) / 255;
+					rgb[0] = Convert.ToDouble((string)AlroVikSettings.Get("CustomColorR")) / 255;
+					rgb[1] = Convert.ToDouble((string)AlroVikSettings.Get("CustomColorG")) / 255;
+					rgb[2] = Convert.ToDouble((string)AlroVikSettings.Get("CustomColorB")) / 255;
 					// The custom colour always overwrites the last swatch of the book, at index
 					// NumberOfSpotColors-1.
 					coatedSpotColorPalette.EditSpotColor(customColor, lab, rgb, coatedSpotColorPalette.NumberOfSpotColors-1);
@@ -113,9 +113,9 @@ namespace AlroVik {
 					labCustomColor[0] = Convert.ToDouble((string)AlroVikSettings.Get("CustomColorLabL"));
 					labCustomColor[1] = Convert.ToDouble((string)AlroVikSettings.Get("CustomColorLaba"));
 					labCustomColor[2] = Convert.ToDouble((string)AlroVikSettings.Get("CustomColorLabb"));
-					rgbCustomColor[0] = (double)Convert.ToDouble((string)AlroVikSettings.Get("CustomColorR")) / 255;
-					rgbCustomColor[1] = (double)Convert.ToDouble((string)AlroVikSettings.Get("CustomColorG")) / 255;
-					rgbCustomColor[2] = (double)Convert.ToDouble((string)AlroVikSettings.Get("CustomColorB")) / 255;
+					rgbCustomColor[0] = Convert.ToDouble((string)AlroVikSettings.Get("CustomColorR")) / 255;
+					rgbCustomColor[1] = Convert.ToDouble((string)AlroVikSettings.Get("CustomColorG")) / 255;
+					rgbCustomColor[2] = Convert.ToDouble((string)AlroVikSettings.Get("CustomColorB")) / 255;
 					uncoatedSpotColorPalette.EditSpotColor(customColor, labCustomColor, rgbCustomColor, uncoatedSpotColorPalette.NumberOfSpotColors-1);
 				} catch (KeyNotFoundException) {
 					customColor = "Custom ";

@@ -74,7 +74,7 @@ namespace AlroVik
                             fillVisible = shp.Fill.Visible;
                         }
                     }
-                    catch (System.Exception ackA)
+                    catch (System.Exception)
                     {
                     }
                     try
@@ -85,7 +85,7 @@ namespace AlroVik
                             lineRGB = shp.Line.ForeColor.RGB;
                         }
                     }
-                    catch (System.Exception ackC)
+                    catch (System.Exception)
                     {
                     }
 
@@ -129,7 +129,7 @@ namespace AlroVik
                     }
                 }
             }
-            catch (System.Exception ackD) {
+            catch (System.Exception) {
             }
 
             try
@@ -149,7 +149,7 @@ namespace AlroVik
                     }
                 }
             }
-            catch (System.Exception ackA)
+            catch (System.Exception)
             {
             }
             try
@@ -167,7 +167,7 @@ namespace AlroVik
                     }
                 }
             }
-            catch (System.Exception ackC)
+            catch (System.Exception)
             {
             }
             try
@@ -185,7 +185,7 @@ namespace AlroVik
                     }
                 }
             }
-            catch (System.Exception ackD)
+            catch (System.Exception)
             {
             }
         }

@@ -37,7 +37,7 @@ namespace PrivoTec
 		protected internal PrivoTecSpotColorPalette(IntPtr scRef, bool isOwned) : base(scRef, isOwned)
 		{
 			// The cache is sized from the count at construction; AddSpotColor grows it.
-			cachedSpotColors = new PrivoTecSpotColor[(long)NumberOfSpotColors];
+			cachedSpotColors = new PrivoTecSpotColor[NumberOfSpotColors];
 		}
 
 		public static PrivoTecSpotColorPalette PaletteWithData(byte[] data)

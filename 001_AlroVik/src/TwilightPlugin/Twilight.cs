@@ -49,9 +49,9 @@ namespace TwilightPlugin
 		/// <summary>
 		/// Holds a reference to the provider whose method backs DebuggingCallback.
 		/// </summary>
-		private IUpdateSettingsProvider _hack1;
-		private GCHandle _pinnedData;
-        private GCHandle _pinnedData2;
+		private IUpdateSettingsProvider _updateSettingsProvider;
+		private GCHandle _pinnedAppcastUrl;
+        private GCHandle _pinnedModulePath;
 
 		//Initializer
 		private readonly TwilightInitParams _initParams;
@@ -65,7 +65,7 @@ namespace TwilightPlugin
 
         public Twilight(IUpdateSettingsProvider updateSettingsProvider, Object userState = null)
 		{
-			_hack1 = updateSettingsProvider;
+			_updateSettingsProvider = updateSettingsProvider;
 			_initParams = new TwilightInitParams();
 			_initParams.Size = ( UInt32 ) Marshal.SizeOf( typeof( TwilightInitParams ) );
 			_initParams.CallbackCookie = userState;
@@ -79,8 +79,8 @@ namespace TwilightPlugin
 			var appcastUrlBytes = Encoding.UTF8.GetBytes( appcastUrl + "\0" );
 			// The buffer is pinned, so its address stays fixed until the finalizer frees it. The
 			// added "\0" makes it a C string.
-			_pinnedData = GCHandle.Alloc( appcastUrlBytes, GCHandleType.Pinned );
-			_initParams.AppcastUrl = _pinnedData.AddrOfPinnedObject();
+			_pinnedAppcastUrl = GCHandle.Alloc( appcastUrlBytes, GCHandleType.Pinned );
+			_initParams.AppcastUrl = _pinnedAppcastUrl.AddrOfPinnedObject();
 
 			//Main Window
 			_initParams.MainWindow = updateSettingsProvider.GetMainWindow();
@@ -95,8 +95,8 @@ namespace TwilightPlugin
             if (modulePath != null)
             {
                 var modulePathBytes = Encoding.UTF8.GetBytes(modulePath + "\0");
-                _pinnedData2 = GCHandle.Alloc(modulePathBytes, GCHandleType.Pinned);
-                _initParams.ApplicationPath = _pinnedData2.AddrOfPinnedObject();
+                _pinnedModulePath = GCHandle.Alloc(modulePathBytes, GCHandleType.Pinned);
+                _initParams.ApplicationPath = _pinnedModulePath.AddrOfPinnedObject();
             }
 
 
@@ -110,11 +110,11 @@ namespace TwilightPlugin
 		/// </summary>
 		~Twilight()
 		{
-			if( _pinnedData.IsAllocated )
-				_pinnedData.Free();
+			if( _pinnedAppcastUrl.IsAllocated )
+				_pinnedAppcastUrl.Free();
 
-            if (_pinnedData2.IsAllocated)
-                _pinnedData2.Free();
+            if (_pinnedModulePath.IsAllocated)
+                _pinnedModulePath.Free();
 		}
 
         public void CheckForUpdates(bool forceCheck)

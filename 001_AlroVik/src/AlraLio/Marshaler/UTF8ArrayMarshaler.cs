@@ -31,7 +31,7 @@ namespace AlraLio.Marshaler
 			sPinnedPointers = new IntPtr[count];
 			for (int i = 0; i < count; i++) 
 			{
-				IntPtr native = sPinnedPointers[i] = UTF8Marshaler.GetInstance("").MarshalManagedToNative(stringsIn[i]);
+				sPinnedPointers[i] = UTF8Marshaler.GetInstance("").MarshalManagedToNative(stringsIn[i]);
 			}
 
 			// Pinning keeps the pointer array at a fixed address while native code reads it.

@@ -14,7 +14,7 @@ namespace AlraLio.Printing
 		private delegate void DispatchDelegate();
 
 		[UnmanagedFunctionPointer(CallingConvention.Cdecl)]
-		private delegate bool Internal_PrintingHookShouldLeftMicrosoftPrint([MarshalAs(UnmanagedType.LPWStr)] string driver, [MarshalAs(UnmanagedType.LPWStr)] string device);
+		private delegate bool Internal_PrintingHookShouldLetMicrosoftPrint([MarshalAs(UnmanagedType.LPWStr)] string driver, [MarshalAs(UnmanagedType.LPWStr)] string device);
 
 		[UnmanagedFunctionPointer(CallingConvention.Cdecl)]
 		private delegate void Internal_PrintingHookPrint([MarshalAs(UnmanagedType.LPWStr)] string driver, [MarshalAs(UnmanagedType.LPWStr)] string device, IntPtr devModeW, uint devModeWSize, [MarshalAs(UnmanagedType.LPWStr)] string printToFilename);
@@ -31,7 +31,7 @@ namespace AlraLio.Printing
 		/// The delegates are kept in fields so they stay reachable for as long as native code holds
 		/// their function pointers.
 		/// </summary>
-		private Internal_PrintingHookShouldLeftMicrosoftPrint HandleShouldLeftMicrosoftPrint = OnHandleShouldLetMicrosoftPrint;
+		private Internal_PrintingHookShouldLetMicrosoftPrint HandleShouldLetMicrosoftPrint = OnHandleShouldLetMicrosoftPrint;
 
 		private Internal_PrintingHookPrint HandlePrint = OnHandlePrint;
 
@@ -44,7 +44,7 @@ namespace AlraLio.Printing
 		private string dispatchFilename;
 
 		[DllImport("PrintHook.dll", CallingConvention = CallingConvention.Cdecl)]
-		private static extern void ZenviraHookPatch(Internal_PrintingHookShouldLeftMicrosoftPrint shouldLetPrint, Internal_PrintingHookPrint handlePrint);
+		private static extern void ZenviraHookPatch(Internal_PrintingHookShouldLetMicrosoftPrint shouldLetPrint, Internal_PrintingHookPrint handlePrint);
 
 		[DllImport("PrintHook.dll", CallingConvention = CallingConvention.Cdecl)]
 		private static extern void ZenviraHookUnpatch();
@@ -71,7 +71,7 @@ namespace AlraLio.Printing
 			dispatchControl.Visible = true;
 			dispatchControl.CreateControl();
 			dispatchControl.Visible = false;
-			ZenviraHookPatch(HandleShouldLeftMicrosoftPrint, HandlePrint);
+			ZenviraHookPatch(HandleShouldLetMicrosoftPrint, HandlePrint);
 		}
 
 		private void OnDispose()

@@ -35,8 +35,6 @@ namespace AlroVik.Windows
             int numberOfRows = grid.RowDefinitions.Count;
             int numberOfColumns = grid.ColumnDefinitions.Count;
             int index = 0;
-            // Divides the palette size by 7 columns; this value is not used below.
-            int colorsPerTint = (int)Palettes.SharedInstance(pptPresentation).CurrentSpotColorPalette.NumberOfSpotColors / 7;
             int numberOfTotalTints = 20;
             int columns = 7;
             for (int row = 0; row < numberOfRows; row++)
@@ -106,10 +104,10 @@ namespace AlroVik.Windows
             // Dropping the margin on enter leaves room for the 2-pixel outline.
             r.Margin = new System.Windows.Thickness(0, 0, 0, 0);
 
-            PrivoTecSpotColor palette = (PrivoTecSpotColor)((Rectangle)sender).Tag;
+            PrivoTecSpotColor color = (PrivoTecSpotColor)r.Tag;
             if (colorSelectionChanged != null)
             {
-                colorSelectionChanged.Invoke(this, palette);
+                colorSelectionChanged.Invoke(this, color);
             }
         }
 
@@ -133,10 +131,10 @@ namespace AlroVik.Windows
             }
             selectedView = v;
 
-            PrivoTecSpotColor palette = (PrivoTecSpotColor)v.Tag;
+            PrivoTecSpotColor color = (PrivoTecSpotColor)v.Tag;
             if (colorSelectionChanged != null)
             {
-                colorSelectionChanged.Invoke(this, palette);
+                colorSelectionChanged.Invoke(this, color);
             }
         }
         #endregion

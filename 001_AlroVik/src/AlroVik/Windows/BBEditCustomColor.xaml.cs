@@ -13,9 +13,9 @@ namespace AlroVik.Windows
 {
     public partial class BBEditCustomColor : Window
     {
-        private HostDocument pptPresentation;
+        private HostDocument document;
         private PrivoTecSpotColorPalette _palette;
-        private PrivoTecSpotColor cs;
+        private PrivoTecSpotColor customColor;
         private uint custID;
         /// <summary>
         /// Edits the current palette's last entry, the custom colour, at index custID.
@@ -23,25 +23,25 @@ namespace AlroVik.Windows
         public BBEditCustomColor(HostDocument pres)
         {
             this.InitializeComponent();
-            pptPresentation = pres;
+            document = pres;
             _palette = Palettes.SharedInstance(pres).CurrentSpotColorPalette;
             custID = _palette.NumberOfSpotColors - 1;
-           cs = _palette.GetSpotColorAtIndex(custID);
+           customColor = _palette.GetSpotColorAtIndex(custID);
           
-           textName.Text = cs.Name;
+           textName.Text = customColor.Name;
            // Fixed eight decimals, then trailing zeros and the decimal mark are trimmed. For
            // example, 0.5 gives "50.00000000", which becomes "50". The comma trim covers cultures
            // whose decimal mark is a comma.
-           textLabl.Text = (cs.LabColor.components[0] * 100.0).ToString("0.00000000").TrimEnd("0".ToCharArray()).TrimEnd(".".ToCharArray()).TrimEnd(",".ToCharArray());
-           textLaba.Text = (cs.LabColor.components[1] * 255.0 - 128).ToString("0.00000000").TrimEnd("0".ToCharArray()).TrimEnd(".".ToCharArray()).TrimEnd(",".ToCharArray());
-           textLabb.Text = (cs.LabColor.components[2] * 255.0 - 128).ToString("0.00000000").TrimEnd("0".ToCharArray()).TrimEnd(".".ToCharArray()).TrimEnd(",".ToCharArray());
+           textLabl.Text = (customColor.LabColor.components[0] * 100.0).ToString("0.00000000").TrimEnd("0".ToCharArray()).TrimEnd(".".ToCharArray()).TrimEnd(",".ToCharArray());
+           textLaba.Text = (customColor.LabColor.components[1] * 255.0 - 128).ToString("0.00000000").TrimEnd("0".ToCharArray()).TrimEnd(".".ToCharArray()).TrimEnd(",".ToCharArray());
+           textLabb.Text = (customColor.LabColor.components[2] * 255.0 - 128).ToString("0.00000000").TrimEnd("0".ToCharArray()).TrimEnd(".".ToCharArray()).TrimEnd(",".ToCharArray());
 
 
 
            // RGB is packed with red in the high byte. 0xFF8000 gives R 255, G 128, B 0.
-           int value_R = cs.RGB/256/256;
-           int value_G = (cs.RGB - value_R * 256 * 256) / 256;
-           int value_B = cs.RGB - value_R * 256 * 256 - value_G * 256;
+           int value_R = customColor.RGB/256/256;
+           int value_G = (customColor.RGB - value_R * 256 * 256) / 256;
+           int value_B = customColor.RGB - value_R * 256 * 256 - value_G * 256;
 
            textR.Text = value_R.ToString();
            textG.Text = value_G.ToString();
@@ -63,16 +63,16 @@ namespace AlroVik.Windows
                     return;
 
             double[] givenValues = new double[3] { 0, 0, 0 };
-            givenValues[0] = Convert.ToDouble(textLabl.Text.ToString());
-            givenValues[1] = Convert.ToDouble(textLaba.Text.ToString());
-            givenValues[2] = Convert.ToDouble(textLabb.Text.ToString());
+            givenValues[0] = Convert.ToDouble(textLabl.Text);
+            givenValues[1] = Convert.ToDouble(textLaba.Text);
+            givenValues[2] = Convert.ToDouble(textLabb.Text);
 
             double[] RGBColor = new double[3] { 0, 0, 0 };
 
             // Bytes become 0..1 fractions clamped to that range, so 300 gives 1 and -5 gives 0.
-            RGBColor[0] = Convert.ToDouble(textR.Text.ToString())/255;
-            RGBColor[1] = Convert.ToDouble(textG.Text.ToString())/255;
-            RGBColor[2] = Convert.ToDouble(textB.Text.ToString())/255;
+            RGBColor[0] = Convert.ToDouble(textR.Text)/255;
+            RGBColor[1] = Convert.ToDouble(textG.Text)/255;
+            RGBColor[2] = Convert.ToDouble(textB.Text)/255;
             for (int i = 0; i < 3; i++)
             {
                 RGBColor[i] = RGBColor[i] > 1 ? 1 : RGBColor[i];
@@ -89,16 +89,15 @@ namespace AlroVik.Windows
 
             //-128-127, -128-127
             
-            string[] nameParts = cs.FullName.Split(' ');
             // The stored name always gets the "Custom " prefix.
             string newName = "Custom " + textName.Text;
 
             // The same index is edited in all three palettes, so each must hold the custom colour
             // at custID.
             _palette.EditSpotColor(newName, givenValues, RGBColor, custID);
-            Palettes.SharedInstance(pptPresentation).CoatedSpotColorPalette.EditSpotColor(newName, givenValues, RGBColor, custID);
+            Palettes.SharedInstance(document).CoatedSpotColorPalette.EditSpotColor(newName, givenValues, RGBColor, custID);
             
-            Palettes.SharedInstance(pptPresentation).UncoatedSpotColorPalette.EditSpotColor(newName, givenValues, RGBColor, custID);
+            Palettes.SharedInstance(document).UncoatedSpotColorPalette.EditSpotColor(newName, givenValues, RGBColor, custID);
             
             // The settings keep the text as typed, not the clamped values sent to the palettes.
             AlroVikSettings.Set("CustomColorName", newName);

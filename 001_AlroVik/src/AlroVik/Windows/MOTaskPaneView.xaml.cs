@@ -478,15 +478,13 @@ namespace AlroVik.Windows
                 // entries are never applied.
                 if (!updatingColorSpaces)
                 {
-                    ColorSpaceItemWrapper val = value;
-
-                    if (val.Type == ColorSpaceItemWrapper.ColorSpaceItemWrapperType.kTypeColorSpace)
+                    if (value.Type == ColorSpaceItemWrapper.ColorSpaceItemWrapperType.kTypeColorSpace)
                     {
-                        this.SelectedPrinter.CurrentColorSpace = val.ColorSpace;
+                        this.SelectedPrinter.CurrentColorSpace = value.ColorSpace;
                     }
-                    else if (val.Type != ColorSpaceItemWrapper.ColorSpaceItemWrapperType.kTypeSeparator)
+                    else if (value.Type != ColorSpaceItemWrapper.ColorSpaceItemWrapperType.kTypeSeparator)
                     {
-                        if (val.Type == ColorSpaceItemWrapper.ColorSpaceItemWrapperType.kTypeChooser)
+                        if (value.Type == ColorSpaceItemWrapper.ColorSpaceItemWrapperType.kTypeChooser)
                         {
                             OpenFileDialog openFileDialog = new OpenFileDialog();
                             openFileDialog.Title = Properties.Resources.Choose_a_Color_Profile;
@@ -509,7 +507,7 @@ namespace AlroVik.Windows
                             return;
                         }
 
-                        if (val.Type == ColorSpaceItemWrapper.ColorSpaceItemWrapperType.kTypeChooserSpool)
+                        if (value.Type == ColorSpaceItemWrapper.ColorSpaceItemWrapperType.kTypeChooserSpool)
                         {
                             OpenFileDialog openFileDialog = new OpenFileDialog();
                             // This chooser starts in the Windows spool folder, e.g.
@@ -697,7 +695,6 @@ namespace AlroVik.Windows
         private void editColor_Click(object sender, RoutedEventArgs e)
         {
            
-            int currentPaletteColorCount = (int)Palettes.SharedInstance(this.pptPresentation).CurrentSpotColorPalette.NumberOfSpotColors;
             BBEditCustomColor editCustomColorDialog = new BBEditCustomColor(this.pptPresentation);
             editCustomColorDialog.ShowDialog();
           
@@ -721,8 +718,7 @@ namespace AlroVik.Windows
         /// </summary>
         private void printerBox_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
-            object o = e.AddedItems.Count > 0 ? e.AddedItems[0] : null;
-            PrivoTecPrinter printer = (PrivoTecPrinter)o;
+            PrivoTecPrinter printer = e.AddedItems.Count > 0 ? (PrivoTecPrinter)e.AddedItems[0] : null;
             if(printer != null) {
 
                 string paperType = (mediaBox.SelectedIndex == 0 ? "Quality" : "Economy");
