@@ -82,10 +82,10 @@ namespace PrivoTec
 		/// The string is opened as a document file, not as a colour profile, and is passed to the
 		/// native side as UTF-8.
 		/// </summary>
-		public PrivoTecDocument(string profilePath)
-			: base(PrivoTecDocumentCreateWithFileAtPath(profilePath), true)
+		public PrivoTecDocument(string documentPath)
+			: base(PrivoTecDocumentCreateWithFileAtPath(documentPath), true)
 		{
-			Log("PrivoTecDocument(string profilePath))");
+			Log("PrivoTecDocument(string documentPath))");
 		}
 
 		protected override void OnDispose()

@@ -43,8 +43,7 @@ namespace PrivoTec
         private void Init()
         {
             // create DeviceRGB and calculate GDI+ color
-            PrivoTecColor temp = this.DeviceRGBColor;
-            deviceRGBCoordinates = temp.components;
+            deviceRGBCoordinates = this.DeviceRGBColor.components;
             // Each component is in 0..1 and scaled to 0..255, then packed blue-high for Office.
             // For example (1.0, 0.5, 0.0) gives R=255, G=127, B=0, so BGR = 0*65536 + 127*256 +
             // 255 = 32767 and RGB = 255*65536 + 127*256 + 0 = 16744192.
@@ -199,10 +198,10 @@ namespace PrivoTec
             {
                 // The native side returns a new copy, and wrapping it as owned makes Dispose of
                 // the returned object free that copy.
-                IntPtr branchChildRef = PrivoTecSpotColorCopyLabColor(ClassPtr);
-                if (branchChildRef != IntPtr.Zero)
+                IntPtr colorRef = PrivoTecSpotColorCopyLabColor(ClassPtr);
+                if (colorRef != IntPtr.Zero)
                 {
-                    return new PrivoTecColor(branchChildRef, true);
+                    return new PrivoTecColor(colorRef, true);
                 }
                 return null;
             }
@@ -215,10 +214,10 @@ namespace PrivoTec
         {
             get
             {
-                IntPtr branchChildRef = PrivoTecSpotColorCopyDeviceRGBColor(ClassPtr);
-                if (branchChildRef != IntPtr.Zero)
+                IntPtr colorRef = PrivoTecSpotColorCopyDeviceRGBColor(ClassPtr);
+                if (colorRef != IntPtr.Zero)
                 {
-                    return new PrivoTecColor(branchChildRef, true);
+                    return new PrivoTecColor(colorRef, true);
                 }
                 return null;
             }
