@@ -32,10 +32,10 @@ namespace AlroVik
         
         }
         public Boolean canChooseNoColor = true;
-        private Microsoft.Office.Interop.Word.Document _pptPresentation;
+        private Microsoft.Office.Interop.Word.Document _document;
         public BBColorComboxBoxHandler( ComboBox box, PrivoTec.PrivoTecSpotColor color, Microsoft.Office.Interop.Word.Document pres)
         {
-            _pptPresentation = pres;
+            _document = pres;
             _comboxBox = box;
             _originalColor = color;
             _currentColor = color;
@@ -83,7 +83,7 @@ namespace AlroVik
             // The dialog reporting null is treated as choosing no colour.
             UserChoseColor(color, color == null);
             SetSelectedColor(color);
-            Palettes.SharedInstance(_pptPresentation).AddRecentSpotColor(color);
+            Palettes.SharedInstance(_document).AddRecentSpotColor(color);
         }
 
         private void bt_PreviewMouseUp(object sender, MouseButtonEventArgs e)
@@ -91,10 +91,10 @@ namespace AlroVik
             // Remove handler to avoid leaks
             if (sender is ColorComboBoxItem)
             {
-                ColorComboBoxItem bt = (ColorComboBoxItem)sender;
+                ColorComboBoxItem colorItem = (ColorComboBoxItem)sender;
                 // The same handler method is removed from a fresh delegate, which matches the one
                 // added when the item was built.
-                bt.colorSelectionChanged -= new ColorComboBoxItem.ColorComboItemSelectionHandler(ColorItem_ColorSelectionHandler);
+                colorItem.colorSelectionChanged -= new ColorComboBoxItem.ColorComboItemSelectionHandler(ColorItem_ColorSelectionHandler);
             }
 
            // If this is the last item then show the dialog
@@ -103,7 +103,7 @@ namespace AlroVik
             // last index opens the dialog; anything appended after it would take over that role.
             if (selIndex == (_comboxBox.Items.Count - 1))
             { 
-                    AlroVik.Windows.BBColorDialog dialog = new AlroVik.Windows.BBColorDialog(_pptPresentation);
+                    AlroVik.Windows.BBColorDialog dialog = new AlroVik.Windows.BBColorDialog(_document);
                     dialog.isFill = true;
                     dialog.SetCurrentColor(this._currentColor);
                     dialog.selectionChanged += new AlroVik.Windows.BBColorDialog.ColorDialogSelectionHandler(ColorChooserDialog_SelectionHandler);
@@ -119,8 +119,8 @@ namespace AlroVik
 
         private ComboBoxItem GetComboxBoxItem( PrivoTec.PrivoTecSpotColor color, String text, bool isOutline, Boolean isCurrent = false)
         {
-            System.Windows.Controls.StackPanel item = new System.Windows.Controls.StackPanel();
-            item.Orientation = System.Windows.Controls.Orientation.Horizontal;
+            System.Windows.Controls.StackPanel panel = new System.Windows.Controls.StackPanel();
+            panel.Orientation = System.Windows.Controls.Orientation.Horizontal;
 
             System.Windows.Shapes.Rectangle rec = new System.Windows.Shapes.Rectangle();
             rec.Height = 14;
@@ -132,25 +132,25 @@ namespace AlroVik
                 rec.Fill = color.MediaBrush;
             }
 
-            item.Children.Add(rec);
+            panel.Children.Add(rec);
 
-            System.Windows.Controls.TextBlock text2 = new System.Windows.Controls.TextBlock();
-            text2.VerticalAlignment = System.Windows.VerticalAlignment.Center;
+            System.Windows.Controls.TextBlock label = new System.Windows.Controls.TextBlock();
+            label.VerticalAlignment = System.Windows.VerticalAlignment.Center;
             if (isCurrent)
             {
-                text2.Text = text + GalsaLio.Properties.Resources.Current;
+                label.Text = text + GalsaLio.Properties.Resources.Current;
             }
             else
             {
-                text2.Text = text;
+                label.Text = text;
             }
-            text2.Margin = new System.Windows.Thickness(2, 2, 2, 2);
-            item.Children.Add(text2);
+            label.Margin = new System.Windows.Thickness(2, 2, 2, 2);
+            panel.Children.Add(label);
 
-            ComboBoxItem box = new ColorComboBoxItem();
-            box.Content = item;
-            box.PreviewMouseUp += new MouseButtonEventHandler(bt_PreviewMouseUp);
-            return box;
+            ComboBoxItem item = new ColorComboBoxItem();
+            item.Content = panel;
+            item.PreviewMouseUp += new MouseButtonEventHandler(bt_PreviewMouseUp);
+            return item;
         }
 
        public void SetSelectedColor(PrivoTec.PrivoTecSpotColor color)
@@ -189,7 +189,7 @@ namespace AlroVik
             // Closing commits whatever was last hovered or clicked and records it as a recent
             // colour.
             SetSelectedColor(_currentColor);
-            Palettes.SharedInstance(_pptPresentation).AddRecentSpotColor(_currentColor);
+            Palettes.SharedInstance(_document).AddRecentSpotColor(_currentColor);
           }
         void comboBox_DropDownOpened(object sender, EventArgs e)
         {
@@ -203,7 +203,7 @@ namespace AlroVik
         
             System.Windows.Controls.ComboBoxItem item = null;
 
-            AlroVik.Windows.BBColorGrid grid = new AlroVik.Windows.BBColorGrid(_pptPresentation);
+            AlroVik.Windows.BBColorGrid grid = new AlroVik.Windows.BBColorGrid(_document);
             grid.colorSelectionChanged += new AlroVik.Windows.BBColorGrid.ColorSelectionHandler(ColorGrid_ColorSelectionHandler);
         
             item = new GridComboBoxItem();
@@ -226,23 +226,23 @@ namespace AlroVik
 
             this._comboxBox.Items.Add(item);
 
-            UInt32 colorsInPalette = Palettes.SharedInstance(_pptPresentation).CurrentSpotColorPalette.NumberOfSpotColors;
+            UInt32 colorsInPalette = Palettes.SharedInstance(_document).CurrentSpotColorPalette.NumberOfSpotColors;
             // The custom colour is taken to be the last spot colour in the current palette; with 3
             // colours it is index 2. An empty palette makes colorsInPalette - 1 wrap to
             // UInt32.MaxValue.
-            PrivoTec.PrivoTecSpotColor currentColor = Palettes.SharedInstance(_pptPresentation).CurrentSpotColorPalette.GetSpotColorAtIndex(colorsInPalette - 1);
+            PrivoTec.PrivoTecSpotColor customColor = Palettes.SharedInstance(_document).CurrentSpotColorPalette.GetSpotColorAtIndex(colorsInPalette - 1);
 
             // The cast holds because GetComboxBoxItem always builds a ColorComboBoxItem.
-            ColorComboBoxItem otherItem = (ColorComboBoxItem)GetComboxBoxItem(currentColor, currentColor.Name, false);
+            ColorComboBoxItem customItem = (ColorComboBoxItem)GetComboxBoxItem(customColor, customColor.Name, false);
             // Tag carries the colour that hover and click report; an item with a null Tag is read
             // as "no colour".
-            otherItem.Tag = currentColor;
-            otherItem.colorSelectionChanged += new ColorComboBoxItem.ColorComboItemSelectionHandler(ColorItem_ColorSelectionHandler);
+            customItem.Tag = customColor;
+            customItem.colorSelectionChanged += new ColorComboBoxItem.ColorComboItemSelectionHandler(ColorItem_ColorSelectionHandler);
 
-            this._comboxBox.Items.Add(otherItem);
+            this._comboxBox.Items.Add(customItem);
            
             // Recently used colors
-            if (Palettes.SharedInstance(_pptPresentation).RecentSpotColors.Count > 0)
+            if (Palettes.SharedInstance(_document).RecentSpotColors.Count > 0)
             {
                 this._comboxBox.Items.Add(new Separator());
 
@@ -260,7 +260,7 @@ namespace AlroVik
 
                 this._comboxBox.Items.Add(item);
 
-                foreach (PrivoTec.PrivoTecSpotColor recentColor in Palettes.SharedInstance(_pptPresentation).RecentSpotColors)
+                foreach (PrivoTec.PrivoTecSpotColor recentColor in Palettes.SharedInstance(_document).RecentSpotColors)
                 {
                     // Marks the recent entry equal to the current colour by appending the
                     // "Current" suffix to its text.

@@ -9,12 +9,12 @@ namespace AlroVik
         string sourceFilename;
         string dstFilename;
 
-        Microsoft.Office.Interop.Word.Document pptPresentation;
+        Microsoft.Office.Interop.Word.Document document;
 
         
         public BBEPSModifier(string filename, Microsoft.Office.Interop.Word.Document pres)
         {
-            pptPresentation = pres;
+            document = pres;
             sourceFilename = filename;
             // The name is chosen here, but the file is only created in Modify. A file created in
             // between with the same name would be overwritten.
@@ -172,7 +172,7 @@ namespace AlroVik
                 name = name.Substring(0, name.Length - 2);
 
 
-            PrivoTec.PrivoTecSpotColor spotColor = Palettes.SharedInstance(pptPresentation).CurrentSpotColorPalette.FindSpotColorByNumber(name);
+            PrivoTec.PrivoTecSpotColor spotColor = Palettes.SharedInstance(document).CurrentSpotColorPalette.FindSpotColorByNumber(name);
 
             // Any missing piece returns the input untouched, so no dictionary is ever half
             // converted.

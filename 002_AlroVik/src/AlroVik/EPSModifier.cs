@@ -14,11 +14,11 @@ namespace AlroVik
         private string sourceFilename;
         public string storedSourceFile;
 
-        private Microsoft.Office.Interop.Word.Document pptPresentation;
+        private Microsoft.Office.Interop.Word.Document document;
 
 		public EPSModifier(string filename, Microsoft.Office.Interop.Word.Document pres)
 		{
-			this.pptPresentation = pres;
+			this.document = pres;
 			this.sourceFilename = filename;
 		}
 
@@ -121,8 +121,8 @@ namespace AlroVik
                 return null;
             }
 
-            var postFix = Palettes.SharedInstance(pptPresentation).CurrentSpotColorPalette.Name;
-            var returnFile = this.pathForConvertedEPS(storedSourceFile, postFix);
+            var paletteName = Palettes.SharedInstance(document).CurrentSpotColorPalette.Name;
+            var returnFile = this.pathForConvertedEPS(storedSourceFile, paletteName);
 
             // An existing converted file of this stored copy is reused without converting again.
             if (File.Exists(returnFile))
@@ -133,7 +133,7 @@ namespace AlroVik
 			try
 			{
 				PrivoTecDocument originalDoc = new PrivoTecDocument(storedSourceFile);
-                originalDoc.AddSeparationLookupSpotColorPalette(Palettes.SharedInstance(pptPresentation).CurrentSpotColorPalette);
+                originalDoc.AddSeparationLookupSpotColorPalette(Palettes.SharedInstance(document).CurrentSpotColorPalette);
 				PrivoTecDocument newDoc = originalDoc.GetDocumentByConvertingSpotColorsToDeviceRGB(null);
                 PrivoTecError err = newDoc.WriteToFileAtPath(returnFile, PrivoTecDocument.PrivoTecDocumentFileType.kPrivoTecDocumentFileTypeEPS);
 				if (err == PrivoTecError.kPrivoTecErrorNoError)

@@ -76,11 +76,11 @@ namespace AlroVik
                 {
                     PrivoTecBase.Log("coatedSpotColorPalette ok");
                 }
-                string customNom = "";
+                string customName = "";
                 try
                 {
 					PrivoTecBase.Log("try");
-					customNom = (string)AlroVikSettings.Get("CustomColorName");
+					customName = (string)AlroVikSettings.Get("CustomColorName");
 					PrivoTecBase.Log("try");
                     double[] customLab = new double[3];
 					PrivoTecBase.Log("try");
@@ -101,15 +101,15 @@ namespace AlroVik
                     customRGB [1] = Convert.ToDouble (Palettes.strLocale((string)AlroVikSettings.Get ("CustomColorG"))) / 255.0;
                     customRGB [2] = Convert.ToDouble (Palettes.strLocale((string)AlroVikSettings.Get ("CustomColorB"))) / 255.0;
 					PrivoTecBase.Log("try");
-					coatedSpotColorPalette.EditSpotColor(customNom, customLab, customRGB, Convert.ToUInt32(coatedSpotColorPalette.NumberOfSpotColors - 1));
+					coatedSpotColorPalette.EditSpotColor(customName, customLab, customRGB, coatedSpotColorPalette.NumberOfSpotColors - 1);
 					PrivoTecBase.Log("try");
 				}
-                catch (KeyNotFoundException knfe)
+                catch (KeyNotFoundException)
                 {
 					// Any missing setting resets the custom colour to all zeros with the name
 					// "Custom ". It also writes all seven settings, so later reads find every key.
 					PrivoTecBase.Log("KeyNotFoundException");
-					customNom = @"Custom ";
+					customName = @"Custom ";
 					PrivoTecBase.Log("KeyNotFoundException");
 					double[] customLab = new double[3];
                     double[] customRGB = new double[3];
@@ -119,9 +119,9 @@ namespace AlroVik
                     customRGB[0] = 0.0;
                     customRGB[1] = 0.0;
                     customRGB[2] = 0.0;
-					coatedSpotColorPalette.EditSpotColor(customNom, customLab, customRGB, Convert.ToUInt32(coatedSpotColorPalette.NumberOfSpotColors - 1));
+					coatedSpotColorPalette.EditSpotColor(customName, customLab, customRGB, coatedSpotColorPalette.NumberOfSpotColors - 1);
 					PrivoTecBase.Log("KeyNotFoundException");
-					AlroVikSettings.Set("CustomColorName", customNom);
+					AlroVikSettings.Set("CustomColorName", customName);
 					PrivoTecBase.Log("KeyNotFoundException");
 					AlroVikSettings.Set("CustomColorLabL", Convert.ToString(0));
 					PrivoTecBase.Log("KeyNotFoundException");
@@ -145,7 +145,7 @@ namespace AlroVik
 				// custom colour.
 				try
 				{
-					customNom = (string)AlroVikSettings.Get("CustomColorName");
+					customName = (string)AlroVikSettings.Get("CustomColorName");
 					double[] customLab = new double[3];
 					double[] customRGB = new double[3];
                     customLab[0] = Convert.ToDouble(Palettes.strLocale((string)AlroVikSettings.Get("CustomColorLabL")));
@@ -154,11 +154,11 @@ namespace AlroVik
                     customRGB[0] = Convert.ToDouble(Palettes.strLocale((string)AlroVikSettings.Get("CustomColorR"))) / 255.0;
                     customRGB[1] = Convert.ToDouble(Palettes.strLocale((string)AlroVikSettings.Get("CustomColorG"))) / 255.0;
                     customRGB[2] = Convert.ToDouble(Palettes.strLocale((string)AlroVikSettings.Get("CustomColorB"))) / 255.0;
-					uncoatedSpotColorPalette.EditSpotColor(customNom, customLab, customRGB, Convert.ToUInt32(uncoatedSpotColorPalette.NumberOfSpotColors - 1));
+					uncoatedSpotColorPalette.EditSpotColor(customName, customLab, customRGB, uncoatedSpotColorPalette.NumberOfSpotColors - 1);
 				}
-				catch (KeyNotFoundException knfe)
+				catch (KeyNotFoundException)
 				{
-					customNom = @"Custom ";
+					customName = @"Custom ";
 					double[] customLab = new double[3];
 					double[] customRGB = new double[3];
 					customLab[0] = 0.0;
@@ -167,8 +167,8 @@ namespace AlroVik
 					customRGB[0] = 0.0;
 					customRGB[1] = 0.0;
 					customRGB[2] = 0.0;
-					uncoatedSpotColorPalette.EditSpotColor(customNom, customLab, customRGB, Convert.ToUInt32(uncoatedSpotColorPalette.NumberOfSpotColors - 1));
-					AlroVikSettings.Set("CustomColorName", customNom);
+					uncoatedSpotColorPalette.EditSpotColor(customName, customLab, customRGB, uncoatedSpotColorPalette.NumberOfSpotColors - 1);
+					AlroVikSettings.Set("CustomColorName", customName);
 					AlroVikSettings.Set("CustomColorLabL", Convert.ToString(0));
 					AlroVikSettings.Set("CustomColorLaba", Convert.ToString(0));
 					AlroVikSettings.Set("CustomColorLabb", Convert.ToString(0));

@@ -18,7 +18,7 @@ namespace AlroVik
         /// Word document whose shapes and text are rescanned; held for the lifetime of this
         /// updater.
         /// </summary>
-        private Word.Document presentation;
+        private Word.Document document;
         private Scheduler scheduler = new Scheduler();
         /// <summary>
         /// Objects already visited during the current pass, so a shape or character range reached
@@ -28,19 +28,19 @@ namespace AlroVik
 
         public PresentationUpdater(Microsoft.Office.Interop.Word.Document pres)
         {
-            this.presentation = pres;
+            this.document = pres;
         }
 
         // MARK: Public methods
 
         public void Update()
         {
-            this.UpdateAllColorsInPresentation(this.presentation);
+            this.UpdateAllColorsInPresentation(this.document);
         }
 
         public void UpdateText()
         {
-            this.UpdateAllColorsInText(this.presentation);
+            this.UpdateAllColorsInText(this.document);
         }
 
     /// <summary>
@@ -137,15 +137,15 @@ namespace AlroVik
 
                     // Captured per iteration so the queued delegate reads the Range from this
                     // step, not a later one.
-                    Microsoft.Office.Interop.Word.Range y = (Microsoft.Office.Interop.Word.Range)it.Current;
+                    Microsoft.Office.Interop.Word.Range range = (Microsoft.Office.Interop.Word.Range)it.Current;
 
                     myBlock = delegate()
                                 {
                                     if (searchIsCancelled)
                                         return;
-                                    if (y != null)
+                                    if (range != null)
                                     {
-                                        bgr = y.Font.Color;
+                                        bgr = range.Font.Color;
                                     }
                                     else
                                     {
@@ -162,7 +162,7 @@ namespace AlroVik
                                             // then looked up by the same number in the current
                                             // palette; a character changes only when both lookups
                                             // succeed.
-                                            color = Palettes.SharedInstance(this.presentation)
+                                            color = Palettes.SharedInstance(this.document)
                                                 .FindSpotColorInOtherSpotColorPaletteByBGR((int)bgr);
                                         }
                                         else
@@ -172,12 +172,12 @@ namespace AlroVik
 
 						                if (color != null)
                                         {
-							                newColor = Palettes.SharedInstance(this.presentation)
+							                newColor = Palettes.SharedInstance(this.document)
                                                 .FindSpotColorByNumberInCurrentSpotColorPalette(color.Number);
 
 							                if (newColor != null)
                                             {
-								                y.Font.Color = (Microsoft.Office.Interop.Word.WdColor)newColor.BGR;
+								                range.Font.Color = (Microsoft.Office.Interop.Word.WdColor)newColor.BGR;
 							                }
 						                }
                                     }
@@ -286,7 +286,7 @@ namespace AlroVik
                     }
 
 
-                    EPSModifier modifier = new EPSModifier(path, presentation);
+                    EPSModifier modifier = new EPSModifier(path, document);
                     String modifiedName = modifier.Modify();
                     if (modifiedName != null)
                     {
@@ -343,11 +343,11 @@ namespace AlroVik
         {
             if ((shp.Fill != null) && (shp.Fill.ForeColor != null) && (shp.Fill.ForeColor.Type == MsoColorType.msoColorTypeRGB))
             {
-                color = Palettes.SharedInstance(this.presentation).FindSpotColorInOtherSpotColorPaletteByBGR(shp.Fill.ForeColor.RGB);
+                color = Palettes.SharedInstance(this.document).FindSpotColorInOtherSpotColorPaletteByBGR(shp.Fill.ForeColor.RGB);
 
                 if (color != null)
                 {
-                    newColor = Palettes.SharedInstance(this.presentation).FindSpotColorByNumberInCurrentSpotColorPalette(color.Number);
+                    newColor = Palettes.SharedInstance(this.document).FindSpotColorByNumberInCurrentSpotColorPalette(color.Number);
                     if (newColor != null)
                     {
                         shp.Fill.ForeColor.RGB = newColor.BGR;
@@ -363,11 +363,11 @@ namespace AlroVik
         {
             if ((shp.Line != null) && (shp.Line.ForeColor != null) && (shp.Line.ForeColor.Type == MsoColorType.msoColorTypeRGB))
             {
-                color = Palettes.SharedInstance(this.presentation).FindSpotColorInOtherSpotColorPaletteByBGR(shp.Line.ForeColor.RGB);
+                color = Palettes.SharedInstance(this.document).FindSpotColorInOtherSpotColorPaletteByBGR(shp.Line.ForeColor.RGB);
 
                 if (color != null)
                 {
-                    newColor = Palettes.SharedInstance(this.presentation).FindSpotColorByNumberInCurrentSpotColorPalette(color.Number);
+                    newColor = Palettes.SharedInstance(this.document).FindSpotColorByNumberInCurrentSpotColorPalette(color.Number);
 
                     if (newColor != null)
                     {

@@ -131,15 +131,14 @@ namespace AlroVik
                 
                 }
 
-                Microsoft.Office.Tools.CustomTaskPane cuTaskPane = taskPane;
-                if (cuTaskPane != null)
+                if (taskPane != null)
                 {
                     // The first hosted control is assumed to be an ElementHost; the cast throws rather
                     // than yielding null if the pane holds anything else.
-                    System.Windows.Forms.Integration.ElementHost ElementHost1 = (System.Windows.Forms.Integration.ElementHost)cuTaskPane.Control.Controls[0];
-                    if (ElementHost1 != null)
+                    System.Windows.Forms.Integration.ElementHost elementHost = (System.Windows.Forms.Integration.ElementHost)taskPane.Control.Controls[0];
+                    if (elementHost != null)
                     {
-                        MOTaskPaneView userControl = (MOTaskPaneView)ElementHost1.Child;
+                        MOTaskPaneView userControl = (MOTaskPaneView)elementHost.Child;
                         if (userControl != null)
                         {
                             if (Sel != null && Sel.Type == WdSelectionType.wdSelectionShape)
@@ -217,7 +216,7 @@ namespace AlroVik
                     if (color != null)
                     {
                         shape.Line.ForeColor.TintAndShade = 1;
-                        shape.Line.ForeColor.RGB = (int)color.BGR;
+                        shape.Line.ForeColor.RGB = color.BGR;
                         shape.Line.Visible = Office.MsoTriState.msoTrue;
                     }
                     else
@@ -232,7 +231,7 @@ namespace AlroVik
                 }
 
             }
-            catch (Exception e)
+            catch (Exception)
             {
 
             }

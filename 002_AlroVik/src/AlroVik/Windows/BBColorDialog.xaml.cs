@@ -23,21 +23,21 @@ namespace AlroVik.Windows
         public BBColorDialog(HostDocument pres)
         {
             InitializeComponent();
-            _pptPresentation = pres;
+            _document = pres;
 
             this.colorGrid.SelectionChanged += new SelectionChangedEventHandler(colorGrid_SelectionChanged);
             this.colorGrid.MouseDoubleClick += new System.Windows.Input.MouseButtonEventHandler(colorGrid_MouseDoubleClick);
 
-            this.colorGrid.ItemsSource = Palettes.SharedInstance(_pptPresentation).CurrentSpotColorPalette;
+            this.colorGrid.ItemsSource = Palettes.SharedInstance(_document).CurrentSpotColorPalette;
 
-            uint spotColorCount = Palettes.SharedInstance(_pptPresentation).CurrentSpotColorPalette.NumberOfSpotColors;
+            uint spotColorCount = Palettes.SharedInstance(_document).CurrentSpotColorPalette.NumberOfSpotColors;
 
             PrivoTecSpotColor color;
             List<PrivoTecSpotColor> colors = new List<PrivoTecSpotColor>();
             customColor = null;
             for (uint index = 0; index < spotColorCount; index ++)
             {
-                color = Palettes.SharedInstance(_pptPresentation).CurrentSpotColorPalette.GetSpotColorAtIndex(index);
+                color = Palettes.SharedInstance(_document).CurrentSpotColorPalette.GetSpotColorAtIndex(index);
                 {
                     // With a count of zero the body never runs, so spotColorCount - 1 never wraps
                     // around.
@@ -48,13 +48,13 @@ namespace AlroVik.Windows
                     else
                     {
                         //this is the last color and therefore the custom color
-                        customColor = Palettes.SharedInstance(_pptPresentation).CurrentSpotColorPalette.GetSpotColorAtIndex(index);
+                        customColor = Palettes.SharedInstance(_document).CurrentSpotColorPalette.GetSpotColorAtIndex(index);
 
                         var customLabColor = customColor.LabColor;
                         var customRGBColor = customColor.DeviceRGBColor;
-                        PrivoTecSpotColor customColorNameChange = new PrivoTecSpotColor(customColor.Name, customLabColor, customRGBColor);
+                        PrivoTecSpotColor customColorCopy = new PrivoTecSpotColor(customColor.Name, customLabColor, customRGBColor);
 
-                        colors.Add(customColorNameChange);
+                        colors.Add(customColorCopy);
                     }
                 }
             }
@@ -158,9 +158,9 @@ namespace AlroVik.Windows
                 return true;
             }
 
-            string k = text.ToLower();
+            string lowerText = text.ToLower();
 
-            return color.FullName.ToLower().Contains(k);
+            return color.FullName.ToLower().Contains(lowerText);
 
         }
 
@@ -172,7 +172,7 @@ namespace AlroVik.Windows
 
         private PrivoTecSpotColor _currentColor;
 
-        private HostDocument _pptPresentation;
+        private HostDocument _document;
 
         /// <summary>
         /// Static, so it is shared by all dialogs and overwritten by each constructor.

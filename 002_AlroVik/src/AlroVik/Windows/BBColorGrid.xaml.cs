@@ -12,12 +12,12 @@ namespace AlroVik.Windows
 		public delegate void ColorSelectionHandler(object sender, PrivoTecSpotColor color);
 
 		public BBColorGrid.ColorSelectionHandler colorSelectionChanged;
-		private Microsoft.Office.Interop.Word.Document pptPresentation;
+		private Microsoft.Office.Interop.Word.Document document;
 		private Rectangle selectedRec;
 		public BBColorGrid(Microsoft.Office.Interop.Word.Document pres)
 		{
 			InitializeComponent();
-			pptPresentation = pres;
+			document = pres;
 
 			// Rows and columns come from the XAML grid, and each swatch takes the numeric Width or
 			// Height of its row and column.
@@ -25,7 +25,6 @@ namespace AlroVik.Windows
 			int colCount = grid.ColumnDefinitions.Count;
 
 			int count = 0;
-			int numSecondaries = (int)(AlroVik.Palettes.SharedInstance(pptPresentation).CurrentSpotColorPalette.NumberOfSpotColors / 7);
 			int gapOfSecondaries = 20;
 
 			for (int i = 0; i < rowCount; i++)
@@ -41,15 +40,15 @@ namespace AlroVik.Windows
 					rec.SetValue(Grid.RowProperty, i);
 					rec.SetValue(Grid.ColumnProperty, j);
 
-					rec.ToolTip = AlroVik.Palettes.SharedInstance(pptPresentation).CurrentSpotColorPalette[count].FullName;
-					rec.Fill = AlroVik.Palettes.SharedInstance(pptPresentation).CurrentSpotColorPalette[count].MediaBrush;
+					rec.ToolTip = AlroVik.Palettes.SharedInstance(document).CurrentSpotColorPalette[count].FullName;
+					rec.Fill = AlroVik.Palettes.SharedInstance(document).CurrentSpotColorPalette[count].MediaBrush;
 
 					rec.MouseUp += view_MouseUp;
 					rec.MouseEnter += view_MouseEnter;
 					rec.MouseLeave += view_MouseLeave;
 
 					// The mouse handlers read the colour back from Tag.
-					rec.Tag = AlroVik.Palettes.SharedInstance(pptPresentation).CurrentSpotColorPalette[count];
+					rec.Tag = AlroVik.Palettes.SharedInstance(document).CurrentSpotColorPalette[count];
 
 					this.grid.Children.Add(rec);
 					count++;
@@ -81,9 +80,9 @@ namespace AlroVik.Windows
 			// restore both.
 			rec.Margin = new Thickness(0, 0, 0, 0);
 
-			PrivoTecSpotColor bbsc = (PrivoTecSpotColor)((Rectangle)sender).Tag;
+			PrivoTecSpotColor color = (PrivoTecSpotColor)rec.Tag;
 			if (colorSelectionChanged != null)
-				colorSelectionChanged(this, bbsc);
+				colorSelectionChanged(this, color);
 		}
 
 		private void view_MouseUp(object sender, MouseButtonEventArgs e)
@@ -104,9 +103,9 @@ namespace AlroVik.Windows
 			}
 			selectedRec = rec;
 
-			PrivoTecSpotColor bbsc = (PrivoTecSpotColor)rec.Tag;
+			PrivoTecSpotColor color = (PrivoTecSpotColor)rec.Tag;
 			if (colorSelectionChanged != null)
-				colorSelectionChanged(this, bbsc);
+				colorSelectionChanged(this, color);
 		}
 	}
 }

@@ -23,7 +23,7 @@ namespace AlroVik.Windows
         List<ComboBox> _comboBoxes = new List<ComboBox>();
 		List<BBColorComboxBoxHandler> _comboxBoxHandlers = new List<BBColorComboxBoxHandler>();
         PrivoTecSpotColorPalette _palette;
-        Document pptPresentation;
+        Document document;
 
         public BBThemeWindow(Document pres)
         {
@@ -32,7 +32,7 @@ namespace AlroVik.Windows
             deleteButton.ToolTip = GalsaLio.Properties.Resources.Delete_the_active_Theme;
             saveButton.ToolTip = GalsaLio.Properties.Resources.Save_the_active_Theme;
             nameBox.ToolTip = GalsaLio.Properties.Resources.Active_theme_name_to_create_a_new_theme + "\n" + GalsaLio.Properties.Resources.enter_its_name_and_click_on_Save_at_the_end;
-            pptPresentation = pres;
+            document = pres;
             _palette = Palettes.SharedInstance(pres).CurrentSpotColorPalette;
             // The order of this list is the colour slot index used by GetZenviraColorAtIndex and
             // SetZenviraColorAtIndex. It matches the label rows in the XAML, so keep the two in
@@ -66,19 +66,19 @@ namespace AlroVik.Windows
             foreach (ComboBox combo in _comboBoxes)
             {
                 int index = _comboBoxes.IndexOf(combo);
-                PrivoTecSpotColor bbSpotColor = _theme.GetZenviraColorAtIndex(index, _palette);
+                PrivoTecSpotColor spotColor = _theme.GetZenviraColorAtIndex(index, _palette);
 				// Handlers are added in the same order as the combo boxes, so a handler's position
 				// in _comboxBoxHandlers is its colour slot.
-				BBColorComboxBoxHandler handler = new BBColorComboxBoxHandler(combo, bbSpotColor , pptPresentation);
+				BBColorComboxBoxHandler handler = new BBColorComboxBoxHandler(combo, spotColor , document);
 				handler.canChooseNoColor = false;
                 handler.colorSelectionChanged += new BBColorComboxBoxHandler.ColorSelectionHandler(colorChangedForHandler);
                 _comboxBoxHandlers.Add(handler);
             }
 
-            List<BBOfficeTheme> cthemes = BBOfficeTheme.CustomThemes();
-            foreach (BBOfficeTheme cthm in cthemes)
+            List<BBOfficeTheme> themes = BBOfficeTheme.CustomThemes();
+            foreach (BBOfficeTheme theme in themes)
             {
-                themeBox.Items.Add(cthm);
+                themeBox.Items.Add(theme);
             }
 
             //select and load default port theme for edition
@@ -107,12 +107,12 @@ namespace AlroVik.Windows
             // selected.
             _theme.SaveAs(this.nameBox.Text);
             this.themeBox.Items.Clear();
-            List<BBOfficeTheme> cthematts = BBOfficeTheme.CustomThemes();
+            List<BBOfficeTheme> themes = BBOfficeTheme.CustomThemes();
             int i = 0;
-            foreach (BBOfficeTheme ctheme in cthematts)
+            foreach (BBOfficeTheme theme in themes)
             {
-                themeBox.Items.Add(ctheme);
-                if (ctheme.name == this.nameBox.Text)
+                themeBox.Items.Add(theme);
+                if (theme.name == this.nameBox.Text)
                     selIndex = i;
                 i++;
             }
@@ -127,44 +127,43 @@ namespace AlroVik.Windows
 
         private void nameBox_TextChanged(object sender, TextChangedEventArgs e)
         {
-            TextBox change = (TextBox)sender;
+            TextBox nameBox = (TextBox)sender;
             // Setting Text raises TextChanged again, so each pass strips one invalid file-name
             // character and returns. The nested call handles the rest and the button states.
-            int charpos = change.Text.IndexOfAny(Path.GetInvalidFileNameChars());
-            while (charpos > -1)
+            int index = nameBox.Text.IndexOfAny(Path.GetInvalidFileNameChars());
+            while (index > -1)
             {
-                int offset = charpos;
-                change.Text = change.Text.Remove(offset, 1);
-                change.SelectionStart = offset;
-                change.SelectionLength = 0;
+                nameBox.Text = nameBox.Text.Remove(index, 1);
+                nameBox.SelectionStart = index;
+                nameBox.SelectionLength = 0;
                 return;
             }
-            saveButton.IsEnabled = (change.Text.Length > 0);
-            deleteButton.IsEnabled = (change.Text.Length > 0);
+            saveButton.IsEnabled = (nameBox.Text.Length > 0);
+            deleteButton.IsEnabled = (nameBox.Text.Length > 0);
         }
 
         private void themeBox_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
 
             // change the combobox selection to reflect the theme
-            ComboBox changedTheme = (ComboBox)sender;
+            ComboBox themeBox = (ComboBox)sender;
             // Clearing Items also lands here with no selection, hence the null check.
-            BBOfficeTheme pmt = (BBOfficeTheme)changedTheme.SelectedItem;
-            if (pmt != null)
+            BBOfficeTheme selectedTheme = (BBOfficeTheme)themeBox.SelectedItem;
+            if (selectedTheme != null)
             {
 				//read the theme for this theme
-				nameBox.Text = pmt.name;
-				_theme.Load(pmt.path);
+				nameBox.Text = selectedTheme.name;
+				_theme.Load(selectedTheme.path);
 
                 foreach (ComboBox combo in _comboBoxes)
                 {
                     int index = _comboBoxes.IndexOf(combo);
-                    PrivoTecSpotColor bbSpotColor = _theme.GetZenviraColorAtIndex(index, _palette);
+                    PrivoTecSpotColor spotColor = _theme.GetZenviraColorAtIndex(index, _palette);
                     // Slots with no matching palette colour keep their previous selection.
-                    if (bbSpotColor != null)
+                    if (spotColor != null)
                     {
-                        _comboxBoxHandlers[index].SetSelectedColor(bbSpotColor);
-                        _theme.SetZenviraColorAtIndex(index, bbSpotColor);
+                        _comboxBoxHandlers[index].SetSelectedColor(spotColor);
+                        _theme.SetZenviraColorAtIndex(index, spotColor);
                     }
 
                 }
@@ -176,10 +175,10 @@ namespace AlroVik.Windows
 			// Deletes by the name in the text box, not by the selected item.
 			_theme.Delete(nameBox.Text);
             this.themeBox.Items.Clear();
-            List<BBOfficeTheme> ctheme = BBOfficeTheme.CustomThemes();
-            foreach (BBOfficeTheme cthm in ctheme)
+            List<BBOfficeTheme> themes = BBOfficeTheme.CustomThemes();
+            foreach (BBOfficeTheme theme in themes)
             {
-                themeBox.Items.Add(cthm);
+                themeBox.Items.Add(theme);
             }
 
             //select and load default port theme for edition

@@ -45,16 +45,16 @@ namespace AlroVik.Windows
 
         public override bool Equals(object obj)
         {
-            ColorSpaceItemWrapper to = obj as ColorSpaceItemWrapper;
-            if (to == null)
+            ColorSpaceItemWrapper other = obj as ColorSpaceItemWrapper;
+            if (other == null)
                 return false;
 
             // Two colour-space wrappers compare by their colour space, and any two placeholders of
-            // the same type are equal. GetHashCode is not overridden to match.
-            if (_type == ColorSpaceItemWrapperType.kTypeColorSpace && to._type == ColorSpaceItemWrapperType.kTypeColorSpace)
-                return to.ColorSpace.Equals(_cs);
+            // the same type are equal. GetHashCode is not overridden other match.
+            if (_type == ColorSpaceItemWrapperType.kTypeColorSpace && other._type == ColorSpaceItemWrapperType.kTypeColorSpace)
+                return other.ColorSpace.Equals(_cs);
 
-            if (_type == to._type)
+            if (_type == other._type)
                 return true;
 
             return false;

@@ -69,7 +69,7 @@ namespace AlroVik.Windows
             finally
             {
                 if (memoryStream != null)
-                    ((IDisposable)memoryStream).Dispose();
+                    memoryStream.Dispose();
                 image.Dispose();
             }
             // WPF only raises ToolTipOpening when ToolTip is non-null, so these are set to an
@@ -100,10 +100,10 @@ namespace AlroVik.Windows
             imgICC.ToolTipOpening += new ToolTipEventHandler(labelToolTipOpens);
             imgLang.ToolTipOpening += new ToolTipEventHandler(labelToolTipOpens);
             lblVersionString.Content = string.Format(GalsaLio.Properties.Resources.VersionString, typeof(MOTaskPaneView).Assembly.GetName().Version);
-            pptWindow = win;
-            pptPresentation = pres;
+            window = win;
+            document = pres;
 
-            fillHandler = new BBColorComboxBoxHandler(fillComboBox, originalFillColor, pptPresentation);
+            fillHandler = new BBColorComboxBoxHandler(fillComboBox, originalFillColor, document);
             fillHandler.colorSelectionChanged +=
                 delegate (System.Object sender, System.Windows.Controls.ComboBox comboxbox, PrivoTecSpotColor color)
                 {
@@ -116,7 +116,7 @@ namespace AlroVik.Windows
                 {
                     UserChoseColor(color, true, color == null);
                 };
-            strokeHandler = new BBColorComboxBoxHandler(strokeComboBox, originalStrokeColor, pptPresentation);
+            strokeHandler = new BBColorComboxBoxHandler(strokeComboBox, originalStrokeColor, document);
             strokeHandler.colorSelectionChanged +=
                 delegate (System.Object sender, System.Windows.Controls.ComboBox comboxBox, PrivoTecSpotColor color)
                 {
@@ -146,23 +146,23 @@ namespace AlroVik.Windows
                 {
                     Globals.ThisAddIn.PrivoTecPrintingEnabled = true;
                 };
-            if (Palettes.SharedInstance(pptPresentation).CurrentSpotColorPalette == Palettes.SharedInstance(pptPresentation).CoatedSpotColorPalette)
+            if (Palettes.SharedInstance(document).CurrentSpotColorPalette == Palettes.SharedInstance(document).CoatedSpotColorPalette)
             {
                 mediaBox.SelectedIndex = 0;
             }
-            else if (Palettes.SharedInstance(pptPresentation).CurrentSpotColorPalette == Palettes.SharedInstance(pptPresentation).UncoatedSpotColorPalette)
+            else if (Palettes.SharedInstance(document).CurrentSpotColorPalette == Palettes.SharedInstance(document).UncoatedSpotColorPalette)
             {
                 mediaBox.SelectedIndex = 1;
             }
             // The callback keeps mediaBox in step with the current palette: 0 for coated, 1 for
             // uncoated, and -1 (no selection) for anything else. Recent colours are cleared each
             // time. Setting SelectedIndex raises mediaBox_SelectionChanged.
-            Palettes.SharedInstance(pptPresentation).AddDelegate(delegate () {
-                if (Palettes.SharedInstance(pptPresentation).CurrentSpotColorPalette == Palettes.SharedInstance(pptPresentation).CoatedSpotColorPalette)
+            Palettes.SharedInstance(document).AddDelegate(delegate () {
+                if (Palettes.SharedInstance(document).CurrentSpotColorPalette == Palettes.SharedInstance(document).CoatedSpotColorPalette)
                 {
                     mediaBox.SelectedIndex = 0;
                 }
-                else if (Palettes.SharedInstance(pptPresentation).CurrentSpotColorPalette == Palettes.SharedInstance(pptPresentation).UncoatedSpotColorPalette)
+                else if (Palettes.SharedInstance(document).CurrentSpotColorPalette == Palettes.SharedInstance(document).UncoatedSpotColorPalette)
                 {
                     mediaBox.SelectedIndex = 1;
                 }
@@ -170,7 +170,7 @@ namespace AlroVik.Windows
                 {
                     mediaBox.SelectedIndex = -1;
                 }
-                Palettes.SharedInstance(pptPresentation).ClearRecentColors();
+                Palettes.SharedInstance(document).ClearRecentColors();
             });
             // This is subscribed only after the initial SelectedIndex is set above. The startup
             // sync therefore neither writes LastPaper nor reassigns the palette.
@@ -196,8 +196,8 @@ namespace AlroVik.Windows
         private PrivoTecSpotColor _currentStrokeColor;
         private BBColorComboxBoxHandler fillHandler;
         private BBColorComboxBoxHandler strokeHandler;
-        private Document pptPresentation;
-        private Window pptWindow;
+        private Document document;
+        private Window window;
 
         /// <summary>
         /// Handling ToolTipOpening cancels the tooltip. This is wired to the controls given an
@@ -253,9 +253,9 @@ namespace AlroVik.Windows
             }
 
             // With no current palette, only the labels are updated.
-            if (Palettes.SharedInstance(pptPresentation).CurrentSpotColorPalette != null)
+            if (Palettes.SharedInstance(document).CurrentSpotColorPalette != null)
             {
-                _currentFillColor = Palettes.SharedInstance(pptPresentation).CurrentSpotColorPalette.FindSpotColorByNumber(fillName);
+                _currentFillColor = Palettes.SharedInstance(document).CurrentSpotColorPalette.FindSpotColorByNumber(fillName);
 
                 // While a drop-down is open, hovering applies colours through UserChoseColor. The
                 // combo box is therefore neither reset nor enabled or disabled until it closes,
@@ -269,7 +269,7 @@ namespace AlroVik.Windows
                     fillComboBox.IsEnabled = fillEnabled;
                 }
 
-                _currentStrokeColor = Palettes.SharedInstance(pptPresentation).CurrentSpotColorPalette.FindSpotColorByNumber(outlineName);
+                _currentStrokeColor = Palettes.SharedInstance(document).CurrentSpotColorPalette.FindSpotColorByNumber(outlineName);
                 if (!strokeComboBox.IsDropDownOpen)
                 {
                     if (_currentStrokeColor != null)
@@ -286,9 +286,9 @@ namespace AlroVik.Windows
                 AppSettings.Set("LastPaper", item.Content.ToString());
             // Index 0 selects coated and 1 uncoated. With no selection (-1) the current palette stays.
             if (mediaBox.SelectedIndex == 0)
-                Palettes.SharedInstance(pptPresentation).CurrentSpotColorPalette = Palettes.SharedInstance(pptPresentation).CoatedSpotColorPalette;
+                Palettes.SharedInstance(document).CurrentSpotColorPalette = Palettes.SharedInstance(document).CoatedSpotColorPalette;
             else if (mediaBox.SelectedIndex == 1)
-                Palettes.SharedInstance(pptPresentation).CurrentSpotColorPalette = Palettes.SharedInstance(pptPresentation).UncoatedSpotColorPalette;
+                Palettes.SharedInstance(document).CurrentSpotColorPalette = Palettes.SharedInstance(document).UncoatedSpotColorPalette;
 
             // An empty driver name means no driver has been recorded, so the profile controls are
             // left as they are.
@@ -439,9 +439,9 @@ namespace AlroVik.Windows
 
                         // This carries the profile currently selected in profileBox, if any, over
                         // to the newly selected printer.
-                        ColorSpaceItemWrapper p = (ColorSpaceItemWrapper)profileBox.SelectedItem;
-                        if (p != null)
-                            SelectedPrinter.CurrentColorSpace = p.ColorSpace;
+                        ColorSpaceItemWrapper itemWrapper = (ColorSpaceItemWrapper)profileBox.SelectedItem;
+                        if (itemWrapper != null)
+                            SelectedPrinter.CurrentColorSpace = itemWrapper.ColorSpace;
                     }
                 }
             }
@@ -619,7 +619,7 @@ namespace AlroVik.Windows
                         progressWindow.ShowDialog();
                     });
 
-                    EPSModifier modifier = new EPSModifier(path, pptPresentation);
+                    EPSModifier modifier = new EPSModifier(path, document);
 
                     String output = modifier.Modify();
 
@@ -653,7 +653,7 @@ namespace AlroVik.Windows
 
         private void createTheme_Click(object sender, RoutedEventArgs e)
         {
-            BBThemeWindow dialog = new BBThemeWindow(pptPresentation);
+            BBThemeWindow dialog = new BBThemeWindow(document);
             dialog.ShowDialog();
         }
 
@@ -708,10 +708,8 @@ namespace AlroVik.Windows
 
         private void editColor_Click(object sender, RoutedEventArgs e)
         {
-            PrivoTecSpotColorPalette palette = Palettes.SharedInstance(pptPresentation).CurrentSpotColorPalette;
-            uint colors = (uint)palette.NumberOfSpotColors;
-            BBEditCustomColor renameColor = new BBEditCustomColor(pptPresentation);
-            renameColor.ShowDialog();
+            BBEditCustomColor editCustomColorDialog = new BBEditCustomColor(document);
+            editCustomColorDialog.ShowDialog();
         }
 
         private void UserControl_SizeChanged(object sender, SizeChangedEventArgs e)
