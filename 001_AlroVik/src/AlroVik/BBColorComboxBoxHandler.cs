@@ -61,12 +61,11 @@ namespace AlroVik
             
            // Lab components are stored as 0..1 fractions. BBEditCustomColor shows L as x*100 and
            // a/b as x*255-128, so 0.5 would read as L 50 or a -0.5.
-           PrivoTecColor cl= new PrivoTecColor(new double[] { 0.49330000000000002, 0.77659999999999996, 
+           PrivoTecColor labColor = new PrivoTecColor(new double[] { 0.49330000000000002, 0.77659999999999996, 
                             0.28300000000000003 }, PrivoTecColorSpace.DeviceLAB());
            // RGB channels are 0..1 fractions (byte/255), as saveButton_Click builds them.
-           PrivoTecColor cr = new PrivoTecColor(0.8784313725490196, 0, 0.30196078431372547);
-           PrivoTecSpotColor c1 = new PrivoTecSpotColor("Jalrovik 9999 C", cl, cr);
-           _customColor = c1;
+           PrivoTecColor rgbColor = new PrivoTecColor(0.8784313725490196, 0, 0.30196078431372547);
+           _customColor = new PrivoTecSpotColor("Jalrovik 9999 C", labColor, rgbColor);
 
             // Items are only built on open. Until then the box holds just the item added below.
             _comboxBox.DropDownOpened+=comboBox_DropDownOpened;

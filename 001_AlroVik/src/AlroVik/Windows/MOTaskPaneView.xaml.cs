@@ -440,9 +440,9 @@ namespace AlroVik.Windows
                     return rv;
                 List<PrivoTecColorSpace> printerSpaces = this.SelectedPrinter.GetColorSpaces();
 
-                foreach (PrivoTecColorSpace cs in printerSpaces)
+                foreach (PrivoTecColorSpace printerSpace in printerSpaces)
                 {
-                    rv.Add(new ColorSpaceItemWrapper(cs, ColorSpaceItemWrapper.ColorSpaceItemWrapperType.kTypeColorSpace));
+                    rv.Add(new ColorSpaceItemWrapper(printerSpace, ColorSpaceItemWrapper.ColorSpaceItemWrapperType.kTypeColorSpace));
                 }
 
                 if (printerSpaces.Count > 0)
@@ -450,9 +450,9 @@ namespace AlroVik.Windows
 
                 List<PrivoTecColorSpace> allSpaces = PrivoTecColorSpace.AllColorSpaces();
 
-                foreach (PrivoTecColorSpace cs2 in allSpaces)
+                foreach (PrivoTecColorSpace profileSpace in allSpaces)
                 {
-                    rv.Add(new ColorSpaceItemWrapper(cs2, ColorSpaceItemWrapper.ColorSpaceItemWrapperType.kTypeColorSpace));
+                    rv.Add(new ColorSpaceItemWrapper(profileSpace, ColorSpaceItemWrapper.ColorSpaceItemWrapperType.kTypeColorSpace));
                 }
 
                 rv.Add(new ColorSpaceItemWrapper(null, ColorSpaceItemWrapper.ColorSpaceItemWrapperType.kTypeSeparator));
