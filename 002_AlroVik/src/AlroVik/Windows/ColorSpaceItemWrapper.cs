@@ -50,7 +50,7 @@ namespace AlroVik.Windows
                 return false;
 
             // Two colour-space wrappers compare by their colour space, and any two placeholders of
-            // the same type are equal. GetHashCode is not overridden other match.
+            // the same type are equal. GetHashCode is not overridden to match.
             if (_type == ColorSpaceItemWrapperType.kTypeColorSpace && other._type == ColorSpaceItemWrapperType.kTypeColorSpace)
                 return other.ColorSpace.Equals(_cs);
 
